@@ -1,0 +1,7 @@
+namespace SeldaDor
+{
+	/// <summary>
+	/// NoParamMethod(引数なしメソッド)
+	/// </summary>
+	public delegate void NoParamMethod();
+}
