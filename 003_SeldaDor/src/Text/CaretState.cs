@@ -1,4 +1,3 @@
-using SeldaDor.AdditionalExtensions.ValueType;
 
 namespace SeldaDor.Text
 {
