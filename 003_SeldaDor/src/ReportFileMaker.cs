@@ -111,13 +111,13 @@ namespace SeldaDor
 			// every item gets the matching lines.
 			for(int i = index; i > 0; i--)
 			{
-				ranges[i-1].Begin = GetDiffItem(i).RightToLeft(ranges[i].Begin);
-				ranges[i-1].End = GetDiffItem(i).RightToLeft(ranges[i].End);
+				ranges[i-1].Begin = GetDiffItem(i-1).RightToLeft(ranges[i].Begin);
+				ranges[i-1].End = GetDiffItem(i-1).RightToLeft(ranges[i].End);
 			}
 			for(int i = index+1; i < ItemRange.Count; i++)
 			{
-				ranges[i].Begin = GetDiffItem(i-1).RightToLeft(ranges[i-1].Begin);
-				ranges[i].End = GetDiffItem(i-1).RightToLeft(ranges[i-1].End);
+				ranges[i].Begin = GetDiffItem(i-1).LeftToRight(ranges[i-1].Begin);
+				ranges[i].End = GetDiffItem(i-1).LeftToRight(ranges[i-1].End);
 			}
 			return ranges;
         }
