@@ -272,7 +272,7 @@ namespace SeldaDor
 					{
 						// A plain segment narrows the list in place; walking backwards keeps the
 						// indexes right while entries are removed.
-						string path = "/" +  Path.Substring(i, j - i);
+						string path = Path.Substring(i, j - i);
 						for(int k = dirList.Count - 1; k >= 0; k--)
 						{
 							DirectoryInfo dir = (DirectoryInfo)dirList[k];
@@ -298,12 +298,11 @@ namespace SeldaDor
 					// '?'から終端までを正規表現に変換して, 正規表現にマッチするファイルをすべて格納する.
 					Regex regex = new Regex("^" + Path.Substring(i + 1) + "$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 					// The last segment matches files, and the directory list left after the loop
-					// is reused to hold them. The matched files are opened without the encoding
-					// list that is passed for a plain path.
+					// is reused to hold them.
 					for(int k = 0; k < dirList.Count; k++) AddMatchDirs(((DirectoryInfo)dirList[k]).GetFiles(), regex, dirList2);
 
 					// ファイルリストに格納する.
-					for(int k = 0; k < dirList2.Count; k++) list.Add(new TextItem(new TextSource_File(((FileSystemInfo)dirList2[k]).FullName), inputFilter, compareFilter));
+					for(int k = 0; k < dirList2.Count; k++) list.Add(new TextItem(new TextSource_File(((FileSystemInfo)dirList2[k]).FullName, encoding), inputFilter, compareFilter));
 				}
 				// 完全な形(Path == "hoge/hoge2/hoge3"の形式)のファイル名が現れた場合, dirListの各要素と完全な形を
 				// 足してからファイルの存在をしらべ，存在するファイルをリストに登録する．
@@ -315,7 +314,7 @@ namespace SeldaDor
 					for(int k = 0; k < dirList.Count; k++)
 					{
 						string file = ((DirectoryInfo)dirList[k]).FullName + path;
-						if(File.Exists(file)) list.Add(new TextItem(new TextSource_File(file), inputFilter, compareFilter));
+						if(File.Exists(file)) list.Add(new TextItem(new TextSource_File(file, encoding), inputFilter, compareFilter));
 					}
 				}
 			}
@@ -423,7 +422,7 @@ namespace SeldaDor
 			for(int j = 0; j < Groups.Length; j++)
 			{
 				TextItem[] textItems = Groups[j].GetTextItems(filterList);
-				manager.DataManager.Insert(index, textItems);
+				manager.Insert(index, textItems);
 				index += textItems.Length;
 			}
 

@@ -81,6 +81,43 @@ namespace SeldaDor
 			return diffList[index];
 		}
 
+		/// <summary>
+		/// 差分で揃えて並べた時の各テキストの先頭の行位置を求め，全体の行数を返す．
+		/// 隣り合うテキストは一致する行が最も長く続く部分で揃える．
+		/// テキストか差分の準備ができていない場合は -1 を返す．
+		/// </summary>
+		public int GetBasePositionList(int[] basePositionList)
+		{
+			int count = manager.ViewCount;
+			for (int i = 0; i < count; i++) {
+				if (textList[i] == null || !textList[i].IsReady) return -1;
+				if (i < count - 1 && (diffList[i] == null || !diffList[i].IsReady)) return -1;
+			}
+			if (count == 0) return 0;
+
+			int top = 0;
+			basePositionList[0] = 0;
+			for (int i = 0; i < count - 1; i++) {
+				DiffResult line = diffList[i].line;
+				int same = 0, shift = 0;
+				for (int n = 0; n < line.Count; n++) {
+					if (line[n].sameCount > same) {
+						same = line[n].sameCount;
+						shift = line[n].leftPos - line[n].rightPos;
+					}
+				}
+				basePositionList[i + 1] = basePositionList[i] + shift;
+				top = Math.Min(top, basePositionList[i + 1]);
+			}
+
+			int height = 0;
+			for (int i = 0; i < count; i++) {
+				basePositionList[i] -= top;
+				height = Math.Max(height, basePositionList[i] + textList[i].LineCount);
+			}
+			return height;
+		}
+
 		public event ViewManager.NotifyTextView_EventHandler TextViewDisabled
 		{
 			add
