@@ -80,6 +80,12 @@ namespace SeldaDor
 			list.Add(new IntRangeMapping(0, 0, int.MaxValue));
 		}
 
+		public IntRangeMappingList(IntRangeMappingList src)
+		{
+			// The copy starts empty: each Add composes onto the source's finished mappings.
+			prevData = src.MappingData;
+		}
+
 		public void Add(IntRangeMapping mapping)
 		{
 			// Finds the earlier mapping whose Dest range covers mapping.Src, stepping back one
@@ -197,7 +203,7 @@ namespace SeldaDor
 					maxMapping = mappingList[i];
 			}
 
-			return src - maxMapping.Src + maxMapping.Dest;
+			return maxMapping.Dest + Math.Min(src - maxMapping.Src, maxMapping.Length);
 		}
 
 

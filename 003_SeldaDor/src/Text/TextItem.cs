@@ -471,6 +471,18 @@ namespace SeldaDor.Text
 				}
 				return ret ;
 			}
+			set {
+				// Not ready: kept in unfiltered coordinates for the next Ready to map.
+				CaretState caret = new CaretState( TextPosEx.Make( value ) ) ;
+				lock( this ){
+					if( ! IsReady ){
+						caretState_Original = caret ;
+						return ;
+					}
+					caret = FromOriginalCaretState( caret ) ;
+				}
+				CaretState = caret ;
+			}
 		}
 
 		public System.Text.Encoding Encoding { get { return source.Encoding ; } }

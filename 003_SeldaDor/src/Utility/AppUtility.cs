@@ -14,10 +14,14 @@ namespace SeldaDor.Utility {
 		private static Encoding[] japaneseEncodingList;
 
 		/// <summary>
-		/// ユーザーごとの設定フォルダ。Mono ではホームフォルダの下になる。
+		/// ユーザーごとの設定フォルダ。Unix ではその時の HOME の下（~/.config/Belrovik）になる。
 		/// </summary>
 		public static string GetUserDirPath() {
-			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Belrovik");
+			string home = Environment.GetEnvironmentVariable("HOME");
+			string dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+			if (Environment.OSVersion.Platform == PlatformID.Unix && !String.IsNullOrEmpty(home))
+				dir = Path.Combine(home, ".config");
+			return Path.Combine(dir, "Belrovik");
 		}
 
 		/// <summary>設定ファイル（XML）のパス</summary>
@@ -65,8 +69,12 @@ namespace SeldaDor.Utility {
 		public static string[] Encoding_to_EncodingName(Encoding[] encodingList) {
 			if (encodingList == null) return null;
 			string[] list = new string[encodingList.Length];
-			for (int i = 0; i < encodingList.Length; i++)
+			for (int i = 0; i < encodingList.Length; i++) {
+				// WebName does not always give the same code page back (Mono names 50220 csISO2022JP).
 				list[i] = encodingList[i].WebName;
+				int j = Array.IndexOf(JapaneseEncodingList, encodingList[i]);
+				if (j != -1) list[i] = japaneseEncodingNameList[j];
+			}
 			return list;
 		}
 
