@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using NUnit.Framework;
+using SeldaDor;
 using SeldaDor.Svn;
 using SeldaDor.Text;
 
@@ -80,18 +82,32 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
-		public void CopiedFileFollowsItsSource()
+		public void CopiedFileFollowsItsSourceAndLoadsEachRevision()
 		{
-			SvnWrapper.SvnItem[] items = new SvnWrapper().EnumRevision(Path.Combine(wc, "g.txt"), "HEAD:1");
-			Assert.AreEqual("4 3 2 1", Revisions(items));
-			TextSource_Svn source = new TextSource_Svn(items[2]);
-			Assert.AreEqual("a\nb\n", source.Text);
-			Assert.AreEqual("r2 g.txt", source.ShortTitle);
+			// Through OpenInfo as the command line opens it, then loaded by the DataManager.
+			ArrayList list = new ArrayList();
+			new OpenInfo.ItemGroup("Subversion:" + Path.Combine(wc, "g.txt") + "[HEAD:1]", null, null, null, null)
+				.GetTextItems(list, new InputFilter[0]);
+			TextItem[] items = (TextItem[])list.ToArray(typeof(TextItem));
+			DataManager data = new DataManager();
+			try {
+				data.Start();
+				data.Insert(0, items);
+				Assert.IsTrue(data.TemporaryReady(0, 4));
+				string[] text = { "a,b,c,", "a,b,c,", "a,b,", "a," };
+				for (int i = 0; i < 4; i++) {
+					Assert.AreEqual("r" + (4 - i) + " g.txt", items[i].ShortTitle);
+					Assert.AreEqual(text[i], string.Join(",", items[i].Text));
+				}
+			} finally {
+				data.Dispose();
+			}
+
 			// A copy not yet committed is read from its copy source.
 			Run("svn", "copy -q f.txt h.txt", wc);
-			items = new SvnWrapper().EnumRevision(Path.Combine(wc, "h.txt"), "HEAD:1");
-			Assert.AreEqual("3 2 1", Revisions(items));
-			Assert.AreEqual(url + "/f.txt", items[0].Uri.AbsoluteUri);
+			SvnWrapper.SvnItem[] copy = new SvnWrapper().EnumRevision(Path.Combine(wc, "h.txt"), "HEAD:1");
+			Assert.AreEqual("3 2 1", Revisions(copy));
+			Assert.AreEqual(url + "/f.txt", copy[0].Uri.AbsoluteUri);
 		}
 
 		[Test]
