@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using SeldaDor.Text;
+using SeldaDor.Utility;
 using DiffType = SeldaDor.Diff.DiffType;
 using TextDiff = SeldaDor.Diff.TextDiff;
 
@@ -21,24 +22,15 @@ namespace SeldaDor.TextLayout
 
 		public void SetResource(LayoutDrawResource resource, Graphics g)
 		{
+			// 同じフォントとタブ幅なら測り直さない
+			bool isSameMeasure = this.resource != null && this.resource.TabSize == resource.TabSize
+				&& FontInfo.Font_to_FontInfo(this.resource.Font) == FontInfo.Font_to_FontInfo(resource.Font);
 			this.resource = resource;
-			StringFormat format = new StringFormat(StringFormat.GenericTypographic);
-			format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoWrap;
-			float spaceWidth = LongStringUtility.MeasureWidth(g, " ", resource.Font, format);
-			format.SetTabStops(0, new float[] { spaceWidth * Math.Max(1, resource.TabSize) });
-			this.format = format;
-
-			textBlockPosListList = null;
-			underLineData = null;
-			textWidthList = new int[text.Length];
-			int max = 0;
-			for (int line = 0; line < text.Length; ++line)
+			if (!isSameMeasure)
 			{
-				float[] posList = GetTextBlockPosList(g, line);
-				textWidthList[line] = (int)Math.Ceiling(posList[posList.Length - 1]);
-				max = Math.Max(max, textWidthList[line]);
+				Measure(g);
 			}
-			width = max + resource.CaretWidth;
+			width = maxTextWidth + resource.CaretWidth;
 
 			lineNumberWidth = 0;
 			if (resource.LineNumber_Visible)
@@ -48,6 +40,26 @@ namespace SeldaDor.TextLayout
 					+ (int)Math.Ceiling(LongStringUtility.MeasureWidth(g, maxNumber, resource.Font, format));
 			}
 			SendEvent_UpdatePaint();
+		}
+
+		private void Measure(Graphics g)
+		{
+			StringFormat format = new StringFormat(StringFormat.GenericTypographic);
+			format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoWrap;
+			float spaceWidth = LongStringUtility.MeasureWidth(g, " ", resource.Font, format);
+			format.SetTabStops(0, new float[] { spaceWidth * Math.Max(1, resource.TabSize) });
+			this.format = format;
+
+			textBlockPosListList = null;
+			underLineData = null;
+			textWidthList = new int[text.Length];
+			maxTextWidth = 0;
+			for (int line = 0; line < text.Length; ++line)
+			{
+				float[] posList = GetTextBlockPosList(g, line);
+				textWidthList[line] = (int)Math.Ceiling(posList[posList.Length - 1]);
+				maxTextWidth = Math.Max(maxTextWidth, textWidthList[line]);
+			}
 		}
 
 		/// <summary>左隣のテキストとの差分(このテキストが右側)</summary>
@@ -286,7 +298,7 @@ namespace SeldaDor.TextLayout
 		private LayoutDrawResource resource;
 		private StringFormat format;
 		private int[] textWidthList;
-		private int width;
+		private int width, maxTextWidth;
 		private int lineNumberWidth;
 		private TextDiff leftDiff, rightDiff;
 		private DiffType[] lineTypeList;
