@@ -8,17 +8,16 @@ using System.Xml;
 using System.Xml.Serialization;
 using SeldaDor.Text;
 using SeldaDor.Diff;
-using SeldaDor.ViewManager;
-using SeldaDor.ViewManager.View;
+using SeldaDor;
+using static SeldaDor.ViewManager;
 using SeldaDor.Utility;
-using SeldaDor.Forms;
 
 namespace Belrovik.Config {
 
 	public class WindowState {
 
 		public bool		IsMaximize;
-		public Size		Size;
+		public Size		Size = new Size(800, 600);
 		public Point		Position;
 		public bool		RestorePosition = false;
 
@@ -55,8 +54,8 @@ namespace Belrovik.Config {
 		public MainFormConfig		MainFormConfig					= new MainFormConfig();
 		public WindowState			MainWindowState					= new WindowState();
 		public Belrovik.Forms.MainView.MainViewConfig		MainViewConfig					= new Belrovik.Forms.MainView.MainViewConfig();
-		public DataManagerConfig	DataManagerConfig				= new DataManagerConfig();
-		public ViewManagerConfig	ViewManagerConfig				= new ViewManagerConfig();
+		public DataManagerConfig	DataManagerConfig				= DataManagerConfig.Default;
+		public ViewManagerConfig	ViewManagerConfig				= ViewManagerConfig.Default;
 		public ViewDrawConfig		ViewDrawConfig					= new ViewDrawConfig();
 		public Belrovik.Forms.OutlineViewConfig	OutlineViewConfig				= new Belrovik.Forms.OutlineViewConfig();
 		public Belrovik.Forms.LineCompViewConfig	LineCompViewConfig				= new Belrovik.Forms.LineCompViewConfig();

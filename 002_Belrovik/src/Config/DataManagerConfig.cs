@@ -1,8 +1,4 @@
 using System.Windows.Forms;
-using SystemUtility.Config;
-using ToolUtility.Config;
-using ToolUtility.Config.Inspectors;
-using ToolUtility.Config.GUIs;
 using SeldaDor.Utility;
 
 namespace Belrovik.Config
@@ -17,5 +13,19 @@ namespace Belrovik.Config
         public int CacheRange;
         public string OpenEncoding;
         public bool AutoUpdate;
+
+        /// <summary>
+        /// First-start values: the ranges DataManager starts with, automatic encoding detection.
+        /// </summary>
+        public static DataManagerConfig Default
+        {
+            get
+            {
+                DataManagerConfig config = new DataManagerConfig();
+                config.ReadyRange = 2;
+                config.CacheRange = 5;
+                return config;
+            }
+        }
     }
 }

@@ -1,8 +1,4 @@
 using System.Windows.Forms;
-using SystemUtility.Config;
-using ToolUtility.Config;
-using ToolUtility.Config.Inspectors;
-using ToolUtility.Config.GUIs;
 using SeldaDor.Utility;
 
 namespace Belrovik.Config

@@ -1,8 +1,4 @@
 using System.Windows.Forms;
-using SystemUtility.Config;
-using ToolUtility.Config;
-using ToolUtility.Config.Inspectors;
-using ToolUtility.Config.GUIs;
 using SeldaDor.Utility;
 
 namespace Belrovik.Config
@@ -13,5 +9,18 @@ namespace Belrovik.Config
         /// Default upper limit on the number of views.
         /// </summary>
         public int ViewCountMax_Default;
+
+        /// <summary>
+        /// First-start value: two views side by side, as ViewManager starts with.
+        /// </summary>
+        public static ViewManagerConfig Default
+        {
+            get
+            {
+                ViewManagerConfig config = new ViewManagerConfig();
+                config.ViewCountMax_Default = 2;
+                return config;
+            }
+        }
     }
 }

@@ -60,6 +60,11 @@ namespace Belrovik.Forms
 			this.InitializeComponent();
 		}
 
+		public DiffView( MainView parent ) : this()
+		{
+			this.Parent = parent;
+		}
+
 		//--------------------------------------------------------------------
 
 		public TextDiff Diff
@@ -197,6 +202,54 @@ namespace Belrovik.Forms
 		protected override void OnPaintBackground( PaintEventArgs pevent )
 		{
 			// なし
+		}
+
+		//--------------------------------------------------------------------
+
+		/// <summary>
+		/// Draws the band linking the two panes: the title strip above baseY, then each group's
+		/// matching and differing parts joined between their lines on either side.
+		/// </summary>
+		protected override void OnPaint( PaintEventArgs pe )
+		{
+			Graphics g = pe.Graphics;
+			if( this.drawResource == null ) return;
+
+			Rectangle titleRect = new Rectangle( 0, 0, this.ClientSize.Width, this.baseY );
+			g.FillRectangle( SystemBrushes.Control, titleRect );
+
+			Rectangle rect = new Rectangle( 0, this.baseY, this.ClientSize.Width, Math.Max( 0, this.ClientSize.Height - this.baseY ) );
+			if( !this.IsReady )
+			{
+				g.FillRectangle( this.diff == null ? this.drawResource.Bk_Out : this.drawResource.Bk_Ready, rect );
+				return;
+			}
+
+			// Only the groups that touch the visible lines of either pane are drawn.
+			IntRange pixelRange = new IntRange( rect.Top, rect.Bottom );
+			IntRange leftGroups = this.diff.LeftInfo.ToGroup( this.ViewPixelY_to_LeftLogicalLine( pixelRange ) );
+			IntRange rightGroups = this.diff.RightInfo.ToGroup( this.ViewPixelY_to_RightLogicalLine( pixelRange ) );
+
+			TextDiff.DrawArgs args = new TextDiff.DrawArgs();
+			args.Graphics = g;
+			args.Range.Begin = Math.Max( 0, Math.Min( leftGroups.Begin, rightGroups.Begin ) );
+			args.Range.End = Math.Min( this.diff.line.Count, Math.Max( leftGroups.End, rightGroups.End ) );
+			args.Brush_Out = this.drawResource.Bk_Out;
+			args.Brush_Same = this.drawResource.Bk_Same;
+			args.Brush_Diff = this.drawResource.Bk_Diff;
+			args.LeftLine_To_PixelY = new TextDiff.Line_To_PixelY( this.LeftLogicalLine_to_ViewPixelY );
+			args.RightLine_To_PixelY = new TextDiff.Line_To_PixelY( this.RightLogicalLine_to_ViewPixelY );
+			args.Rect = rect;
+
+			Region clip = g.Clip;
+			g.SetClip( rect, System.Drawing.Drawing2D.CombineMode.Intersect );
+			g.FillRectangle( this.drawResource.Bk_Out, rect );
+			if( args.Range.Begin < args.Range.End )
+			{
+				g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+				this.diff.Draw( args );
+			}
+			g.Clip = clip;
 		}
 
 		//--------------------------------------------------------------------

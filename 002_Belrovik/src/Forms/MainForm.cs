@@ -220,7 +220,7 @@ namespace Belrovik.Forms
 
 
             // FindDiff設定のチェック
-            if (config.MainViewConfig.FindDiffOption == TextView.FindDiffOption.None)
+            if (config.MainViewConfig.FindDiffOption == TextView.FindDiffOption.Invalid)
                 config.MainViewConfig.FindDiffOption = TextView.FindDiffOption.Both;
 
 

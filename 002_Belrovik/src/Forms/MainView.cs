@@ -41,6 +41,11 @@ namespace Belrovik.Forms
             public bool ShowTitle;
             public TextView.FindDiffOption FindDiffOption;
 
+            public MainViewConfig()
+            {
+                this.SetDefault();
+            }
+
             public void SetDefault()
             {
                 this.MaxDiffViewRate = 0.25;
@@ -133,7 +138,7 @@ namespace Belrovik.Forms
         Control[] views = null;
 
         ViewDrawResource drawResource = null;
-        TextLayout.LayoutDrawResource[] drawResource_text = new TextLayout.LayoutDrawResource[2];
+        SeldaDor.TextLayout.LayoutDrawResource[] drawResource_text = new SeldaDor.TextLayout.LayoutDrawResource[2];
         DiffView.ViewDrawResource[] drawResource_diff = new DiffView.ViewDrawResource[2];
         Belrovik.Config.ViewDrawConfig drawConfig;
 
@@ -264,7 +269,7 @@ namespace Belrovik.Forms
 
                 this.config.SyncVScrollMode = value;
 
-                if (value == SyncVScrollMode.CaretPos)
+                if (value == SyncVScrollMode.Cursor)
                 {
                     this.CaretSyncScroll();
                 }
@@ -1028,7 +1033,7 @@ namespace Belrovik.Forms
 
         private void ReadyDrawResource()
         {
-            this.drawResource_text[0] = new TextLayout.LayoutDrawResource();
+            this.drawResource_text[0] = new SeldaDor.TextLayout.LayoutDrawResource();
             this.drawResource_text[0].Same_Background = this.drawResource.Background_Same;
             this.drawResource_text[0].DiffLeft_Background = this.drawResource.Background_DiffHalf2;
             this.drawResource_text[0].DiffRight_Background = this.drawResource.Background_DiffHalf1;

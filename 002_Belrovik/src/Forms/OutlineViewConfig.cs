@@ -7,22 +7,22 @@ namespace Belrovik.Forms
     /// </summary>
     public class OutlineViewConfig
     {
-        public ColorInfo Color_Background;
-        public ColorInfo Color_View;
-        public ColorInfo Color_DiffHalf1;
-        public ColorInfo Color_DiffHalf2;
-        public ColorInfo Color_DiffBoth;
-        public PenInfo Pen_TextBound;
-        public PenInfo Pen_TextViewBound;
-		public ColorInfo Color_DiffRelation1;
-		public ColorInfo Color_DiffRelation2;
+        public ColorInfo Color_Background = new ColorInfo(150, 150, 150);
+        public ColorInfo Color_View = new ColorInfo(255, 255, 220);
+        public ColorInfo Color_DiffHalf1 = new ColorInfo(90, 150, 255);
+        public ColorInfo Color_DiffHalf2 = new ColorInfo(255, 160, 50);
+        public ColorInfo Color_DiffBoth = new ColorInfo(240, 60, 90);
+        public PenInfo Pen_TextBound = new PenInfo(new ColorInfo(60, 60, 60), 1);
+        public PenInfo Pen_TextViewBound = new PenInfo(new ColorInfo(0, 0, 0), 1);
+		public ColorInfo Color_DiffRelation1 = new ColorInfo(160, 195, 255);
+		public ColorInfo Color_DiffRelation2 = new ColorInfo(255, 205, 140);
 
-        public int TextViewWidth;
-        public int DiffViewWidth;
+        public int TextViewWidth = 16;
+        public int DiffViewWidth = 10;
 
-        public int LeftPaddingWidth;
-        public int RightPaddingWidth;
-        public bool Visible;
+        public int LeftPaddingWidth = 4;
+        public int RightPaddingWidth = 4;
+        public bool Visible = true;
 
 		public OutlineViewConfig Clone()
 		{

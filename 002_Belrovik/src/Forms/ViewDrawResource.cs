@@ -1,5 +1,4 @@
 using System.Drawing;
-using ToolUtility;
 using SeldaDor;
 using SeldaDor.Utility;
 using Belrovik.Config;
