@@ -244,7 +244,7 @@ namespace Belrovik.Config {
 		public FindResult FindNext(TextItem item, TextDiff left, TextDiff right, bool fromHead, out CaretState caret) {
 			caret = CaretState.Empty;
 			if(item.IsReady == false) {
-				return FindResult.Orrer;
+				return FindResult.NotReady;
 			}
 
 			ReadyRegex(System.Text.RegularExpressions.RegexOptions.None);
@@ -264,7 +264,7 @@ namespace Belrovik.Config {
 					right = TextDiff.CreateDummyDiff(item);
 				}
 				if(left.IsReady == false || right.IsReady == false) {
-					return FindResult.Orrer;
+					return FindResult.NotReady;
 				}
 				int leftGroupId = left.RightInfo.ToGroup(beginPos.Line);
 				int rightGroupId = right.LeftInfo.ToGroup(beginPos.Line);
@@ -285,36 +285,36 @@ namespace Belrovik.Config {
 						// Searches from the end of this run up to the start of the next group in
 						// the same diff, which is where the next unchanged run begins.
 						if(Impl_FindNext(item, beginPos, left.line[leftGroupId].rightPos, out caret)) {
-							return FindResult.Found;
+							return FindResult.Ok;
 						}
 						// The next pass resumes at the start of the next group.
-						beginPos = new TextPosEx(left.line[leftGroupId].rightPos, 0, 0);
+						beginPos = TextPosEx.Max(beginPos, new TextPosEx(left.line[leftGroupId].rightPos, 0, 0));
 					} else {
 						beginPos = TextPosEx.Max(beginPos, new TextPosEx(rightGroupEndLine, 0, 0));
 						rightGroupId++;
 						if(Impl_FindNext(item, beginPos, right.line[rightGroupId].leftPos, out caret)) {
-							return FindResult.Found;
+							return FindResult.Ok;
 						}
-						beginPos = new TextPosEx(right.line[rightGroupId].leftPos, 0, 0);
+						beginPos = TextPosEx.Max(beginPos, new TextPosEx(right.line[rightGroupId].leftPos, 0, 0));
 					}
 				}
 			} else {
 				if(Impl_FindNext(item, beginPos, item.Text.Length, out caret)) {
-					return FindResult.Found;
+					return FindResult.Ok;
 				}
 			}
 
 			if(OverFile) {
-				return FindResult.Refind;
+				return FindResult.NotFound_Continue;
 			} else {
-				return FindResult.NotFound;
+				return FindResult.NotFound_Stop;
 			}
 		}
 
 		public FindResult FindPrev(TextItem item, TextDiff left, TextDiff right, bool fromFoot, out CaretState caret) {
 			caret = CaretState.Empty;
 			if(item.IsReady == false) {
-				return FindResult.Orrer;
+				return FindResult.NotReady;
 			}
 
 			ReadyRegex(System.Text.RegularExpressions.RegexOptions.RightToLeft);
@@ -334,17 +334,17 @@ namespace Belrovik.Config {
 					right = TextDiff.CreateDummyDiff(item);
 				}
 				if(left.IsReady == false || right.IsReady == false) {
-					return FindResult.Orrer;
+					return FindResult.NotReady;
 				}
 				int leftGroupId = left.RightInfo.ToGroup(beginPos.Line);
 				int rightGroupId = right.LeftInfo.ToGroup(beginPos.Line);
 
 				// If the caret is at or before the end of its group's unchanged run, the changed
 				// lines before it belong to the previous group, so the index steps back one.
-				if(beginPos.Line <= left.line[leftGroupId].rightPos + left.line[leftGroupId].sameCount) {
+				if(beginPos <= new TextPosEx(left.line[leftGroupId].rightPos + left.line[leftGroupId].sameCount, 0, 0)) {
 					leftGroupId--;
 				}
-				if(beginPos.Line <= right.line[rightGroupId].leftPos + right.line[rightGroupId].sameCount) {
+				if(beginPos <= new TextPosEx(right.line[rightGroupId].leftPos + right.line[rightGroupId].sameCount, 0, 0)) {
 					rightGroupId--;
 				}
 
@@ -357,7 +357,7 @@ namespace Belrovik.Config {
 					int rightGroupBeginLine = right.line[rightGroupId + 1].leftPos;
 
 					int beginLine;
-					if(leftGroupBeginLine > rightGroupBeginLine) {
+					if(leftGroupBeginLine > rightGroupBeginLine || rightGroupId < 0) {
 						beginPos = TextPosEx.Min(beginPos, new TextPosEx(leftGroupBeginLine, 0, 0));
 						// The lower end of the gap is the end of this group's unchanged run.
 						// Impl_FindPrev stops at lines at or below its endLine, so beginLine-1
@@ -372,21 +372,21 @@ namespace Belrovik.Config {
 					// If nothing is found in this gap, the next pass starts at the beginning of
 					// the searched gap.
 					if(Impl_FindPrev(item, beginPos, beginLine-1, out caret)) {
-						return FindResult.Found;
+						return FindResult.Ok;
 					}
 					beginPos = new TextPosEx(beginLine, 0, 0);
 				}
 			} else {
 				// Passing -1 lets the backward search reach line 0.
 				if(Impl_FindPrev(item, beginPos, -1, out caret)) {
-					return FindResult.Found;
+					return FindResult.Ok;
 				}
 			}
 
 			if(OverFile) {
-				return FindResult.Refind;
+				return FindResult.NotFound_Continue;
 			} else {
-				return FindResult.NotFound;
+				return FindResult.NotFound_Stop;
 			}
 		}
 
@@ -502,6 +502,13 @@ namespace Belrovik.Config {
 				}
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// The hit is selected, with the caret at its end.
+		/// </summary>
+		static CaretState MakeCaretState(int line, int column, int length) {
+			return new CaretState(new TextPosEx(line, column + length, 0), new TextPosEx(line, column, 0));
 		}
 	}
 

@@ -123,6 +123,16 @@ namespace SeldaDor.Diff {
             }
         }
 
+        /// <summary>
+        /// A diff of a ready text against itself, for a text with no neighbour on one side: one
+        /// matching run over all its lines.
+        /// </summary>
+        public static TextDiff CreateDummyDiff(TextItem item) {
+            TextDiff diff = new TextDiff();
+            diff.Set(item, item);
+            return diff;
+        }
+
         public int LeftToRight(int l) { return line.LeftToRight(l); }
         public int RightToLeft(int l) { return line.RightToLeft(l); }
 
