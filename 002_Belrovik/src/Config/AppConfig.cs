@@ -21,7 +21,7 @@ namespace Belrovik.Config {
 		public Point		Position;
 		public bool		RestorePosition = false;
 
-		public int		AllFileViewHeight = 0;
+		public int		AllFileViewHeight = 8;
 		public bool		AllFileViewHeight_Locked = false;
 
 		public WindowState Clone() {
