@@ -163,8 +163,12 @@ namespace Belrovik.Forms {
     /// <summary>スクロールバーの描画、つまりTextViewのスクロールと連動してスクロールバーの両側の座標を合わせる描画を行う</summary>
     /// <param name="e">描画に使用するGDI+オブジェクトやら表示エリアやらを保持するイベントデータ</param>
     protected override void OnPaint(PaintEventArgs e) {
+      if (textDataList == null) return;
       if (!ReadyTextData(e.Graphics)) {
+        e.Graphics.FillRectangle(mainView.DrawResource.Background_Out, ClientRectangle);
+        return;
       }
+      PaintLineComp(e.Graphics);
     }
     
     /// <summary>TextView作業完了</summary>
@@ -265,6 +269,8 @@ namespace Belrovik.Forms {
       int num = managerEx.ViewCount;
       //TextViewの集中表示箇所に変更があった場合、対応表を捨てて再作成を促す
       for (int i=0; i < num; i++) {
+        //ビュー数の変更直後はTextViewEnabledより前なのでTextItemがまだない(WorkFinishedで入る)
+        if (textDataList[i].Text == null) continue;
         int line = textDataList[i].Text.CaretState.CaretPos.Line;
         if (line != textDataList[i].Line) {
           textDataList[i].Line = line;

@@ -105,6 +105,7 @@ namespace Belrovik.Forms
 		private AllFileView allFileView;
 		private MainView mainView;
 		private OutlineView outlineView;
+		private LineCompView lineCompView;
 		private ErrorForm errorWindow;
 
         private ViewManagerEx viewManagerEx;
@@ -359,6 +360,11 @@ namespace Belrovik.Forms
             // The outline view needs mainView, so it is initialised after mainView.Init.
             outlineView.Init(viewManagerEx, config.OutlineViewConfig, mainView);
             outlineView.Visible = config.OutlineViewConfig.Visible;
+            // 行比較ビューの生成(Initの後で親に入れる。親の高さはビュー自身が決める)
+            lineCompView = new LineCompView();
+            lineCompView.Init(viewManagerEx, config.LineCompViewConfig, mainView);
+            lineCompView.Parent = panel_Bottom;
+            lineCompView.Dock = DockStyle.Fill;
             panel_AllFileView.Height = config.MainWindowState.AllFileViewHeight;
             allFileView.Show();
             mainView.Show();
