@@ -210,15 +210,16 @@ namespace Belrovik.Forms {
       item.ReadyDiffEvent -= item_ReadyDiffEvent;
     }
     
+    //以下の2つは読み込みスレッドから呼ばれるので、更新はUIスレッドで行う
     /// <summary>TextItemのテキスト作成完了</summary>
     /// <param name="sender">呼び出し元</param>
     /// <param name="e">イベントデータ</param>
-    private void item_ReadyTextEvent(object sender, EventArgs e) {UpdateLineData();}
+    private void item_ReadyTextEvent(object sender, EventArgs e) {BeginInvoke(new NoParamMethod(UpdateLineData));}
     
     /// <summary>TextDiffです比較完了</summary>
     /// <param name="sender">呼び出し元</param>
     /// <param name="e">イベントデータ</param>
-    private void item_ReadyDiffEvent(object sender, EventArgs e) {UpdateLineData();}
+    private void item_ReadyDiffEvent(object sender, EventArgs e) {BeginInvoke(new NoParamMethod(UpdateLineData));}
     
     /// <summary>文字数の変更を反映させる</summary>
     private void UpdateTextCount() {

@@ -439,6 +439,21 @@ namespace Belrovik.Forms
 
         public void PaintToFile(string filePath, System.Drawing.Imaging.ImageFormat imageFormat, System.Drawing.Imaging.EmfType emfType)
         {
+            // BMP and PNG are drawn on a bitmap of the painted size: under Mono a metafile records
+            // nothing and cannot be saved in a raster format.
+            if (!imageFormat.Equals(System.Drawing.Imaging.ImageFormat.Emf))
+            {
+                Size size = this.GetPaintSize();
+                using (Bitmap bitmap = new Bitmap(size.Width, size.Height))
+                {
+                    using (Graphics targetG = Graphics.FromImage(bitmap))
+                    {
+                        this.PaintTo(targetG);
+                    }
+                    bitmap.Save(filePath, imageFormat);
+                }
+                return;
+            }
             using (Graphics g = this.CreateGraphics())
             {
                 g.CompositingQuality = CompositingQuality.HighQuality;
@@ -463,6 +478,26 @@ namespace Belrovik.Forms
                     g.ReleaseHdc(hdc);
                 }
             }
+        }
+
+        /// <summary>The size of what PaintTo draws: the panes, the bands, the titles and its margin.</summary>
+        private Size GetPaintSize()
+        {
+            int viewCount = this.manager.ViewCount;
+            int viewHeight = viewCount == 0 ? -1 : this.managerEx.GetBasePositionList(new int[viewCount]);
+            if (viewHeight < 0)
+            {
+                throw new Exception("準備が完了していません。");
+            }
+            int viewWidth = this.GetDiffView(0).Width * (viewCount - 1);
+            for (int i = 0; i < viewCount; i++)
+            {
+                SeldaDor.TextLayout.Layout layout = this.GetTextView(i).TextItem.Layout.ActiveLayout;
+                viewWidth += layout.Width + layout.LineNumberWidth;
+            }
+            int margin = 1 + 16; // PaintTo: diffHalfPen.Width + 16
+            int lineHeight = this.GetTextView(0).TextItem.Layout.ActiveLayout.LineHeight;
+            return new Size(viewWidth + margin * 2, viewHeight * lineHeight + this.TextTitleHeight + margin * 2);
         }
 
         public void PaintTo(Graphics g)
@@ -493,7 +528,7 @@ namespace Belrovik.Forms
                 for (int i = 0; i < this.manager.ViewCount; i++)
                 {
                     TextView textView = this.GetTextView(i);
-                    int width = textView.TextItem.Layout.ActiveLayout.Width;
+                    int width = textView.TextItem.Layout.ActiveLayout.Width + textView.TextItem.Layout.ActiveLayout.LineNumberWidth;
                     viewWidth += width;
                 }
                 viewWidth += diffViewWidth * (this.manager.ViewCount - 1);
@@ -511,7 +546,7 @@ namespace Belrovik.Forms
                 for (int i = 0; i < this.manager.ViewCount; i++)
                 {
                     TextView textView = this.GetTextView(i);
-                    int width = textView.TextItem.Layout.ActiveLayout.Width;
+                    int width = textView.TextItem.Layout.ActiveLayout.Width + textView.TextItem.Layout.ActiveLayout.LineNumberWidth;
                     int startY = basePositionList[i] * text_lineHeight;
 
                     textView.PaintTo(g, new Rectangle(viewWidth, startY, width, (viewHeight - basePositionList[i]) * text_lineHeight));
