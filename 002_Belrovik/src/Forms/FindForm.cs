@@ -175,6 +175,20 @@ namespace Belrovik.Forms
 			base.Dispose( disposing );
 		}
 
+		protected override void OnLoad( EventArgs e )
+		{
+			base.OnLoad( e );
+			// This form only hides itself when closed, so it goes when the main window is closed
+			// (after the main window has saved its fields), not later in a finalizer.
+			if( Owner != null )
+				Owner.Closed += new EventHandler( this.Owner_Closed );
+		}
+
+		private void Owner_Closed(object sender, EventArgs e)
+		{
+			Dispose();
+		}
+
 		/// <summary>
 		/// 入力欄の内容をFindConfigへ書き戻します。
 		/// </summary>
