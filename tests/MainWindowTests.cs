@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using NUnit.Framework;
+using Belrovik.Config;
+using Belrovik.Forms;
+
+namespace Belrovik.Tests
+{
+	[Apartment(ApartmentState.STA)]
+	public class MainWindowTests
+	{
+		string home;
+		string oldHome;
+
+		[SetUp]
+		public void SetUp()
+		{
+			home = Path.Combine(Path.GetTempPath(), "mainwindow_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(home);
+			oldHome = Environment.GetEnvironmentVariable("HOME");
+			Environment.SetEnvironmentVariable("HOME", home);
+		}
+
+		[TearDown]
+		public void TearDown()
+		{
+			Environment.SetEnvironmentVariable("HOME", oldHome);
+			Directory.Delete(home, true);
+		}
+
+		static IEnumerable<T> Find<T>(Control parent) where T : Control
+		{
+			foreach (Control c in parent.Controls)
+			{
+				if (c is T)
+					yield return (T)c;
+				foreach (T t in Find<T>(c))
+					yield return t;
+			}
+		}
+
+		static bool WaitFor(Func<bool> done)
+		{
+			DateTime end = DateTime.Now.AddSeconds(20);
+			while (!done() && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			return done();
+		}
+
+		[Test]
+		public void MainForm_OpensTwoFilesSideBySide_JumpsToDiff_SavesOnClose()
+		{
+			string a = Path.Combine(home, "a.txt");
+			string b = Path.Combine(home, "b.txt");
+			File.WriteAllText(a, "same\nleft\nsame2\n");
+			File.WriteAllText(b, "same\nright\nsame2\n");
+			new AppMgr();
+
+			MainForm form = new MainForm(new string[] { a, b });
+			try
+			{
+				MainView mainView = new List<MainView>(Find<MainView>(form))[0];
+				Assert.IsTrue(WaitFor(() => new List<TextView>(Find<TextView>(mainView)).FindAll(v => v.Visible && v.IsReadyEx).Count == 2));
+				Assert.AreEqual(2, mainView.ViewManager.ViewCount);
+
+				// 次の相違行 (F3) selects the differing line of the active text.
+				mainView.Cmd_FindNext();
+				Assert.AreEqual(1, mainView.ViewManager.ActiveTextItem.CaretState.Range.Begin.Line);
+				Assert.AreEqual(2, mainView.ViewManager.ActiveTextItem.CaretState.Range.End.Line);
+			}
+			finally
+			{
+				form.Close();
+				form.Dispose();
+			}
+			Assert.IsTrue(File.Exists(Path.Combine(home, ".config/Belrovik/config.xml")));
+			Assert.IsTrue(File.ReadAllText(Path.Combine(home, ".config/Belrovik/history.xml")).Contains("b.txt"));
+		}
+
+		[Test]
+		public void AppConfig_FirstStartDefaults_SaveAndLoadBack()
+		{
+			AppConfig config = AppConfig.Load();
+			Assert.AreEqual(2, config.ViewManagerConfig.ViewCountMax_Default);
+			Assert.AreEqual(5, config.DataManagerConfig.CacheRange);
+			Assert.IsTrue(config.MainViewConfig.ShowTitle);
+			Assert.AreNotEqual(config.ViewDrawConfig.Background_DiffHalf1, config.ViewDrawConfig.Background_DiffHalf2);
+
+			config.ViewDrawConfig.TabSize = 7;
+			config.DataManagerConfig.OpenEncoding = "euc-jp";
+			config.MainViewConfig.SyncVScrollMode = SyncVScrollMode.Cursor;
+			ShortcutItem item;
+			item.Command = "ファイル.開く";
+			item.Key = new ShortcutKey(Keys.F7, Keys.Control | Keys.Shift);
+			config.MenuShortcutConfig.ItemList = new ShortcutItem[] { item };
+			config.Save();
+
+			AppConfig loaded = AppConfig.Load();
+			Assert.AreEqual(7, loaded.ViewDrawConfig.TabSize);
+			Assert.AreEqual("euc-jp", loaded.DataManagerConfig.OpenEncoding);
+			Assert.AreEqual(SyncVScrollMode.Cursor, loaded.MainViewConfig.SyncVScrollMode);
+			Assert.IsTrue(loaded.MenuShortcutConfig.ItemList[0].Key == item.Key);
+			Assert.AreEqual(Shortcut.CtrlShiftF7, loaded.MenuShortcutConfig.ItemList[0].Key.Shortcut);
+		}
+
+		[Test]
+		public void MenuShortcut_EnumSetInvokeAndRemoveObsolete()
+		{
+			int clicked = 0;
+			MainMenu menu = new MainMenu();
+			MenuItem file = new MenuItem("ファイル(&F)");
+			MenuItem open = new MenuItem("開く(&O)...", (s, e) => clicked++);
+			open.Shortcut = Shortcut.CtrlO;
+			file.MenuItems.Add(open);
+			file.MenuItems.Add(new MenuItem("-"));
+			file.MenuItems.Add(new MenuItem("閉じる(&C)"));
+			menu.MenuItems.Add(file);
+
+			MenuShortcutConfig config = new MenuShortcutConfig();
+			ShortcutItem obsolete;
+			obsolete.Command = "ファイル.消えた";
+			obsolete.Key = new ShortcutKey(Keys.F2, Keys.None);
+			config.ItemList = new ShortcutItem[] { obsolete };
+			config.RemoveObsoleteItems(menu);
+			Assert.AreEqual(0, config.ItemList.Length);
+
+			// Only the command with a built-in shortcut is taken over.
+			config.GetMenuShortcut(menu);
+			Assert.AreEqual(1, config.ItemList.Length);
+			Assert.AreEqual("ファイル.開く", config.ItemList[0].Command);
+			Assert.IsTrue(config.ItemList[0].Key == new ShortcutKey(Keys.O, Keys.Control));
+
+			config.ItemList[0].Key = new ShortcutKey(Keys.F9, Keys.Shift);
+			config.SetMenuShortcut(menu);
+			Assert.AreEqual(Shortcut.ShiftF9, open.Shortcut);
+
+			// A key saved as none clears the menu's shortcut.
+			config.ItemList[0].Key = ShortcutKey.None;
+			config.SetMenuShortcut(menu);
+			Assert.AreEqual(Shortcut.None, open.Shortcut);
+
+			Assert.IsTrue(config.ItemList[0].Invoke(menu));
+			Assert.AreEqual(1, clicked);
+		}
+
+		[Test]
+		public void AppMgr_HandsSecondLaunchArgumentsToTheFirst()
+		{
+			string[] received = null;
+			ManualResetEvent done = new ManualResetEvent(false);
+			AppMgr server = new AppMgr();
+			server.MainEvent += args => { received = args; done.Set(); };
+			server.IsExistParamFolder = true;
+			try
+			{
+				AppMgr client = new AppMgr();
+				client.MainEvent += args => Assert.Fail("handled by the second launch");
+				client.Init(new string[] { "x.txt", "-ViewCount=3" });
+
+				Assert.IsTrue(done.WaitOne(10000));
+				Assert.AreEqual(new string[] { Path.GetFullPath("x.txt"), "-ViewCount=3" }, received);
+			}
+			finally
+			{
+				server.IsExistParamFolder = false;
+				server.Exit();
+			}
+		}
+	}
+}
