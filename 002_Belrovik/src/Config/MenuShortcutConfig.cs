@@ -6,14 +6,20 @@ using SeldaDor.Utility;
 namespace Belrovik.Config {
 
 	/// <summary>
-	/// A key with its modifiers, as stored in the settings file. Keys.None marks a command saved
-	/// with no key at all.
+	/// A key with its modifiers, as stored in the settings file (kept apart, so each is written by
+	/// its name). Keys.None marks a command saved with no key at all.
 	/// </summary>
 	public struct ShortcutKey : IComparable {
-		public Keys KeyData;
+		public Keys KeyCode;
+		public Keys Modifiers;
 
 		public ShortcutKey(Keys keyData, Keys modifiers) {
-			this.KeyData = (keyData & Keys.KeyCode) | ((keyData | modifiers) & Keys.Modifiers);
+			this.KeyCode = keyData & Keys.KeyCode;
+			this.Modifiers = (keyData | modifiers) & Keys.Modifiers;
+		}
+
+		Keys KeyData {
+			get { return this.KeyCode | this.Modifiers; }
 		}
 
 		public static ShortcutKey None {

@@ -313,6 +313,10 @@ namespace Belrovik.Forms
 				Size = wSize;
 			}
 
+			// The size above is the size the window had, so it is not scaled again for the font
+			// (AutoScaleBaseSize) when the window loads.
+			AutoScale = false;
+
 			// The window is shown before the managers and views are built, so it appears while
 			// they are being set up.
 			Show();
@@ -365,7 +369,9 @@ namespace Belrovik.Forms
 
             // エラーウィンドウの生成
             errorWindow = new ErrorForm(this, dataManager);
-            errorWindow.Size = config.ErrorWindowSize;
+            // (-1, -1) marks a size that has not been saved.
+            if (config.ErrorWindowSize.Width != -1)
+                errorWindow.Size = config.ErrorWindowSize;
 
 
             Update();
