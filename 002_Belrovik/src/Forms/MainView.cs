@@ -1048,6 +1048,8 @@ namespace Belrovik.Forms
             this.drawResource_text[0].TextSelected_Text = new SolidBrush(SystemColors.HighlightText);
             this.drawResource_text[0].TextNonSelected_Text = this.drawResource.Text;
             this.drawResource_text[0].LineNumber_Visible = this.drawConfig.ShowLineNumber;
+            this.drawResource_text[0].LineNumber_PaddingLeft = 4;
+            this.drawResource_text[0].LineNumber_PaddingRight = 4;
             this.drawResource_text[0].CaretWidth = this.drawConfig.CaretWidth;
 
             if (this.drawConfig.UseCustomFont)

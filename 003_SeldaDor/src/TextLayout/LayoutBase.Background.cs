@@ -53,6 +53,8 @@ namespace SeldaDor.TextLayout
 			using (StringFormat format = new StringFormat(Format))
 			{
 				format.Alignment = StringAlignment.Far;
+				// 行の高さ(Font.Height)より描画系の行送りが大きいと LineLimit で行ごと描かれない
+				format.FormatFlags &= ~StringFormatFlags.LineLimit;
 				for (int line = args.LineRange.Begin; line < args.LineRange.End; ++line)
 				{
 					TextPosEx pos = LayoutInterface.ViewToLogical(new TextPos(line, 0));
