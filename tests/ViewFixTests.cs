@@ -7,36 +7,60 @@ namespace Belrovik.Tests
 {
 	public class ViewFixTests
 	{
-		[Test]
-		public void LineNumbersAreDrawn()
+		// Paints "aaaa\nbbbb\ncccc" in black on white with the program's default font.
+		static Bitmap Paint(TextRange select, bool drawCaret, out Layout layout)
 		{
-			TextItem item = new TextItem(new TextSource_String("t", "a\nb\nc"));
+			TextItem item = new TextItem(new TextSource_String("t", "aaaa\nbbbb\ncccc"));
 			item.Ready();
 			LayoutDrawResource r = new LayoutDrawResource();
 			r.Font = System.Windows.Forms.Control.DefaultFont;
-			r.TabSize = 4;
+			r.CaretWidth = 2;
 			r.LineNumber_Visible = true;
 			r.Same_Background = r.DiffLeft_Background = r.DiffRight_Background = r.DiffBoth_Background = Brushes.White;
-			r.TextNonSelected_Text = r.TextSelected_Text = r.TextSelected_Background = Brushes.White;
-			r.LineNumber_Text = Brushes.Black;
+			r.TextNonSelected_Text = r.LineNumber_Text = Brushes.Black;
+			r.TextSelected_Text = r.TextSelected_Background = Brushes.Gray;
 			r.LineNumber_Border = Pens.White;
-			using (Bitmap bmp = new Bitmap(200, 60))
+			Bitmap bmp = new Bitmap(200, 60);
 			using (Graphics g = Graphics.FromImage(bmp))
 			{
 				item.Layout.UpdateResource(r, g);
-				Layout layout = item.Layout.ActiveLayout;
+				layout = item.Layout.ActiveLayout;
 				LayoutPaintArgs args = new LayoutPaintArgs();
 				args.Graphics = g;
 				args.Rect = new Rectangle(0, 0, 200, 3 * layout.LineHeight);
 				args.LineRange = new SeldaDor.IntRange(0, 3);
-				args.SelectRange = TextRange.Null;
+				args.SelectRange = select;
+				args.IsDrawCaret = drawCaret;
 				layout.Paint(args);
-				int dark = 0;
-				for (int x = 0; x < layout.LineNumberWidth; ++x)
-					for (int y = 0; y < layout.LineHeight; ++y)
-						if (bmp.GetPixel(x, y).R < 128) ++dark;
-				Assert.Greater(dark, 0);
 			}
+			return bmp;
+		}
+
+		static int Dark(Bitmap bmp, int left, int right, int line, int lineHeight)
+		{
+			int dark = 0;
+			for (int x = left; x < right; ++x)
+				for (int y = line * lineHeight; y < (line + 1) * lineHeight; ++y)
+					if (bmp.GetPixel(x, y).R < 64) ++dark;
+			return dark;
+		}
+
+		[Test]
+		public void LineNumbersAreDrawn()
+		{
+			Layout layout;
+			using (Bitmap bmp = Paint(TextRange.Null, false, out layout))
+				Assert.Greater(Dark(bmp, 0, layout.LineNumberWidth, 0, layout.LineHeight), 0);
+		}
+
+		[Test]
+		public void InactiveCaretAtLineHeadKeepsTheLineText()
+		{
+			// A selection ending at column 0 of line 1: the caret image sits on the text's left edge.
+			Layout layout;
+			TextRange select = new TextRange(new TextPos(0, 0), new TextPos(1, 0));
+			using (Bitmap bmp = Paint(select, true, out layout))
+				Assert.Greater(Dark(bmp, layout.LineNumberWidth + 4, 200, 1, layout.LineHeight), 0);
 		}
 	}
 }

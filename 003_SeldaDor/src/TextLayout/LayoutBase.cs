@@ -102,7 +102,7 @@ namespace SeldaDor.TextLayout
             rect.Intersect(new Rectangle(this.LineNumberWidth, 0, Int32.MaxValue - this.LineNumberWidth, Int32.MaxValue));
 
 			Region origClip = args.Graphics.Clip;
-			args.Graphics.SetClip(rect);
+			args.Graphics.SetClip(rect, System.Drawing.Drawing2D.CombineMode.Intersect);
 			args.Graphics.TranslateTransform(this.LineNumberWidth + args.TextXOrigin, 0);
 			args.Graphics.RenderingOrigin = new Point(0, 0);
 			this.PaintText(args);// ここから分けることも可能?今は文字選択中文字選択中の描画に必要なので分離不可
@@ -307,7 +307,7 @@ namespace SeldaDor.TextLayout
 			Region origClip = args.Graphics.Clip;
 			Region selectClip = new Region(selectRect);
 			Region nonSelectClip = origClip.Clone();
-			nonSelectClip.Xor(selectClip);// XOR
+			nonSelectClip.Exclude(selectClip);
 			selectClip.Intersect(origClip);
 
 			args.Graphics.Clip = nonSelectClip;
