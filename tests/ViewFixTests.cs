@@ -1,5 +1,9 @@
+using System;
 using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
 using NUnit.Framework;
+using Belrovik.Forms;
 using SeldaDor.Text;
 using SeldaDor.TextLayout;
 
@@ -61,6 +65,54 @@ namespace Belrovik.Tests
 			TextRange select = new TextRange(new TextPos(0, 0), new TextPos(1, 0));
 			using (Bitmap bmp = Paint(select, true, out layout))
 				Assert.Greater(Dark(bmp, layout.LineNumberWidth + 4, 200, 1, layout.LineHeight), 0);
+		}
+	
+		[Test, Apartment(System.Threading.ApartmentState.STA)]
+		public void MainForm_PagesTheViewRangeOverFourFiles()
+		{
+			// Paging hides every pane while the ViewManager has them disabled; Mono repaints the
+			// MainView inside Hide().
+			string oldHome = Environment.GetEnvironmentVariable("HOME");
+			string home = Path.Combine(Path.GetTempPath(), "viewfix_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(home);
+			Environment.SetEnvironmentVariable("HOME", home);
+			string[] files = new string[4];
+			for (int i = 0; i < 4; ++i)
+			{
+				files[i] = Path.Combine(home, i + ".txt");
+				File.WriteAllText(files[i], "same\n" + i + "\n");
+			}
+			new AppMgr();
+			MainForm form = new MainForm(files);
+			try
+			{
+				MainView mainView = (MainView)FindControl(form, typeof(MainView));
+				SeldaDor.ViewManager manager = mainView.ViewManager;
+				Func<bool> ready = () => ((TextView)FindControl(mainView, typeof(TextView))).IsReadyEx;
+				for (DateTime end = DateTime.Now.AddSeconds(20); !ready() && DateTime.Now < end; )
+					Application.DoEvents();
+				Assert.AreEqual(2, manager.MoveViewRange(manager.ViewCount));
+				Assert.AreEqual(-2, manager.MoveViewRange(-manager.ViewCount));
+				Assert.AreEqual(0, manager.ActiveViewIndex);
+			}
+			finally
+			{
+				form.Close();
+				form.Dispose();
+				Environment.SetEnvironmentVariable("HOME", oldHome);
+				Directory.Delete(home, true);
+			}
+		}
+
+		static Control FindControl(Control parent, Type type)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				Control found = type.IsInstanceOfType(c) ? c : FindControl(c, type);
+				if (found != null)
+					return found;
+			}
+			return null;
 		}
 	}
 }

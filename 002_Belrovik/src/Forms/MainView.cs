@@ -642,6 +642,9 @@ namespace Belrovik.Forms
                 for (int i = 0; i < viewCount; i++)
                 {
                     TextView textView = (TextView)this.views[i * 2];
+                    // Mono repaints this control inside a pane's Hide(), while ViewManager has the pane disabled.
+                    if (textView.TextItem == null)
+                        continue;
                     Rectangle headerRect = textView.Bounds;
                     headerRect.Y = 0;
                     headerRect.Height = this.TextTitleHeight;
