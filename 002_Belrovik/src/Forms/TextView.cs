@@ -863,6 +863,8 @@ namespace Belrovik.Forms
 				this.Location = new Point(0, 0);
 				caretVisible = false;
 				savedCaretPos = -1;
+				// Keys go to the TextView; a click here must not take the focus from it.
+				SetStyle(ControlStyles.Selectable, false);
 
 				Parent = parent;
 			}
