@@ -677,6 +677,9 @@ namespace Belrovik.Forms
                 for (int i = 0; i < viewCount; i++)
                 {
                     TextView textView = (TextView)this.views[i * 2];
+                    // Mono repaints this control inside a pane's Hide(), while ViewManager has the pane disabled.
+                    if (textView.TextItem == null)
+                        continue;
                     Rectangle headerRect = textView.Bounds;
                     headerRect.Y = 0;
                     headerRect.Height = this.TextTitleHeight;
@@ -1083,6 +1086,8 @@ namespace Belrovik.Forms
             this.drawResource_text[0].TextSelected_Text = new SolidBrush(SystemColors.HighlightText);
             this.drawResource_text[0].TextNonSelected_Text = this.drawResource.Text;
             this.drawResource_text[0].LineNumber_Visible = this.drawConfig.ShowLineNumber;
+            this.drawResource_text[0].LineNumber_PaddingLeft = 4;
+            this.drawResource_text[0].LineNumber_PaddingRight = 4;
             this.drawResource_text[0].CaretWidth = this.drawConfig.CaretWidth;
 
             if (this.drawConfig.UseCustomFont)
