@@ -108,15 +108,16 @@ namespace SeldaDor
 			IntRange[] ranges = new IntRange[ItemRange.Count];
 			ranges[index] = lineRange;
 			// The range is carried outward from the item that differs, one diff at a time, so
-			// every item gets the matching lines.
+			// every item gets the matching lines. A Begin is carried as "after the line before it",
+			// so lines the other item has inserted right there (an empty range) are taken in.
 			for(int i = index; i > 0; i--)
 			{
-				ranges[i-1].Begin = GetDiffItem(i-1).RightToLeft(ranges[i].Begin);
+				ranges[i-1].Begin = Math.Min(GetDiffItem(i-1).RightToLeft(ranges[i].Begin), GetDiffItem(i-1).RightToLeft(ranges[i].Begin - 1) + 1);
 				ranges[i-1].End = GetDiffItem(i-1).RightToLeft(ranges[i].End);
 			}
 			for(int i = index+1; i < ItemRange.Count; i++)
 			{
-				ranges[i].Begin = GetDiffItem(i-1).LeftToRight(ranges[i-1].Begin);
+				ranges[i].Begin = Math.Min(GetDiffItem(i-1).LeftToRight(ranges[i-1].Begin), GetDiffItem(i-1).LeftToRight(ranges[i-1].Begin - 1) + 1);
 				ranges[i].End = GetDiffItem(i-1).LeftToRight(ranges[i-1].End);
 			}
 			return ranges;
