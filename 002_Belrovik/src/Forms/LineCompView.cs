@@ -163,8 +163,12 @@ namespace Belrovik.Forms {
     /// <summary>スクロールバーの描画、つまりTextViewのスクロールと連動してスクロールバーの両側の座標を合わせる描画を行う</summary>
     /// <param name="e">描画に使用するGDI+オブジェクトやら表示エリアやらを保持するイベントデータ</param>
     protected override void OnPaint(PaintEventArgs e) {
+      if (textDataList == null) return;
       if (!ReadyTextData(e.Graphics)) {
+        e.Graphics.FillRectangle(mainView.DrawResource.Background_Out, ClientRectangle);
+        return;
       }
+      PaintLineComp(e.Graphics);
     }
     
     /// <summary>TextView作業完了</summary>
@@ -206,15 +210,16 @@ namespace Belrovik.Forms {
       item.ReadyDiffEvent -= item_ReadyDiffEvent;
     }
     
+    //以下の2つは読み込みスレッドから呼ばれるので、更新はUIスレッドで行う
     /// <summary>TextItemのテキスト作成完了</summary>
     /// <param name="sender">呼び出し元</param>
     /// <param name="e">イベントデータ</param>
-    private void item_ReadyTextEvent(object sender, EventArgs e) {UpdateLineData();}
+    private void item_ReadyTextEvent(object sender, EventArgs e) {BeginInvoke(new NoParamMethod(UpdateLineData));}
     
     /// <summary>TextDiffです比較完了</summary>
     /// <param name="sender">呼び出し元</param>
     /// <param name="e">イベントデータ</param>
-    private void item_ReadyDiffEvent(object sender, EventArgs e) {UpdateLineData();}
+    private void item_ReadyDiffEvent(object sender, EventArgs e) {BeginInvoke(new NoParamMethod(UpdateLineData));}
     
     /// <summary>文字数の変更を反映させる</summary>
     private void UpdateTextCount() {
@@ -265,6 +270,8 @@ namespace Belrovik.Forms {
       int num = managerEx.ViewCount;
       //TextViewの集中表示箇所に変更があった場合、対応表を捨てて再作成を促す
       for (int i=0; i < num; i++) {
+        //ビュー数の変更直後はTextViewEnabledより前なのでTextItemがまだない(WorkFinishedで入る)
+        if (textDataList[i].Text == null) continue;
         int line = textDataList[i].Text.CaretState.CaretPos.Line;
         if (line != textDataList[i].Line) {
           textDataList[i].Line = line;
@@ -317,21 +324,4 @@ namespace Belrovik.Forms {
     }
   }
   
-	/// <summary>LineCompViewの設定</summary>
-	public class LineCompViewConfig {
-    /// <summary>消失点同士の垂直距離</summary>
-    public int LineSpaceHeight;
-    /// <summary>消失点同士の水平距離</summary>
-    public int Padding_X;
-    /// <summary>消失点と上端の距離</summary>
-    public int Padding_Top;
-    /// <summary>消失点と下端の距離</summary>
-    public int Padding_Bottom;
-    /// <summary>上下の空白</summary>
-    public int Margin;
-    
-    /// <summary>クローンを作る</summary>
-    /// <returns>複製した設定</returns>
-    public LineCompViewConfig Clone() {return (LineCompViewConfig)MemberwiseClone();}
-  }
 }

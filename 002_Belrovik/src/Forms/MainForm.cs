@@ -105,6 +105,7 @@ namespace Belrovik.Forms
 		private AllFileView allFileView;
 		private MainView mainView;
 		private OutlineView outlineView;
+		private LineCompView lineCompView;
 		private ErrorForm errorWindow;
 
         private ViewManagerEx viewManagerEx;
@@ -220,7 +221,7 @@ namespace Belrovik.Forms
 
 
             // FindDiff設定のチェック
-            if (config.MainViewConfig.FindDiffOption == TextView.FindDiffOption.None)
+            if (config.MainViewConfig.FindDiffOption == TextView.FindDiffOption.Invalid)
                 config.MainViewConfig.FindDiffOption = TextView.FindDiffOption.Both;
 
 
@@ -313,6 +314,10 @@ namespace Belrovik.Forms
 				Size = wSize;
 			}
 
+			// The size above is the size the window had, so it is not scaled again for the font
+			// (AutoScaleBaseSize) when the window loads.
+			AutoScale = false;
+
 			// The window is shown before the managers and views are built, so it appears while
 			// they are being set up.
 			Show();
@@ -359,13 +364,20 @@ namespace Belrovik.Forms
             // The outline view needs mainView, so it is initialised after mainView.Init.
             outlineView.Init(viewManagerEx, config.OutlineViewConfig, mainView);
             outlineView.Visible = config.OutlineViewConfig.Visible;
+            // 行比較ビューの生成(Initの後で親に入れる。親の高さはビュー自身が決める)
+            lineCompView = new LineCompView();
+            lineCompView.Init(viewManagerEx, config.LineCompViewConfig, mainView);
+            lineCompView.Parent = panel_Bottom;
+            lineCompView.Dock = DockStyle.Fill;
             panel_AllFileView.Height = config.MainWindowState.AllFileViewHeight;
             allFileView.Show();
             mainView.Show();
 
             // エラーウィンドウの生成
             errorWindow = new ErrorForm(this, dataManager);
-            errorWindow.Size = config.ErrorWindowSize;
+            // (-1, -1) marks a size that has not been saved.
+            if (config.ErrorWindowSize.Width != -1)
+                errorWindow.Size = config.ErrorWindowSize;
 
 
             Update();

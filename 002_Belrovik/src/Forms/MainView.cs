@@ -41,6 +41,11 @@ namespace Belrovik.Forms
             public bool ShowTitle;
             public TextView.FindDiffOption FindDiffOption;
 
+            public MainViewConfig()
+            {
+                this.SetDefault();
+            }
+
             public void SetDefault()
             {
                 this.MaxDiffViewRate = 0.25;
@@ -133,7 +138,7 @@ namespace Belrovik.Forms
         Control[] views = null;
 
         ViewDrawResource drawResource = null;
-        TextLayout.LayoutDrawResource[] drawResource_text = new TextLayout.LayoutDrawResource[2];
+        SeldaDor.TextLayout.LayoutDrawResource[] drawResource_text = new SeldaDor.TextLayout.LayoutDrawResource[2];
         DiffView.ViewDrawResource[] drawResource_diff = new DiffView.ViewDrawResource[2];
         Belrovik.Config.ViewDrawConfig drawConfig;
 
@@ -264,7 +269,7 @@ namespace Belrovik.Forms
 
                 this.config.SyncVScrollMode = value;
 
-                if (value == SyncVScrollMode.CaretPos)
+                if (value == SyncVScrollMode.Cursor)
                 {
                     this.CaretSyncScroll();
                 }
@@ -434,6 +439,21 @@ namespace Belrovik.Forms
 
         public void PaintToFile(string filePath, System.Drawing.Imaging.ImageFormat imageFormat, System.Drawing.Imaging.EmfType emfType)
         {
+            // BMP and PNG are drawn on a bitmap of the painted size: under Mono a metafile records
+            // nothing and cannot be saved in a raster format.
+            if (!imageFormat.Equals(System.Drawing.Imaging.ImageFormat.Emf))
+            {
+                Size size = this.GetPaintSize();
+                using (Bitmap bitmap = new Bitmap(size.Width, size.Height))
+                {
+                    using (Graphics targetG = Graphics.FromImage(bitmap))
+                    {
+                        this.PaintTo(targetG);
+                    }
+                    bitmap.Save(filePath, imageFormat);
+                }
+                return;
+            }
             using (Graphics g = this.CreateGraphics())
             {
                 g.CompositingQuality = CompositingQuality.HighQuality;
@@ -458,6 +478,26 @@ namespace Belrovik.Forms
                     g.ReleaseHdc(hdc);
                 }
             }
+        }
+
+        /// <summary>The size of what PaintTo draws: the panes, the bands, the titles and its margin.</summary>
+        private Size GetPaintSize()
+        {
+            int viewCount = this.manager.ViewCount;
+            int viewHeight = viewCount == 0 ? -1 : this.managerEx.GetBasePositionList(new int[viewCount]);
+            if (viewHeight < 0)
+            {
+                throw new Exception("準備が完了していません。");
+            }
+            int viewWidth = this.GetDiffView(0).Width * (viewCount - 1);
+            for (int i = 0; i < viewCount; i++)
+            {
+                SeldaDor.TextLayout.Layout layout = this.GetTextView(i).TextItem.Layout.ActiveLayout;
+                viewWidth += layout.Width + layout.LineNumberWidth;
+            }
+            int margin = 1 + 16; // PaintTo: diffHalfPen.Width + 16
+            int lineHeight = this.GetTextView(0).TextItem.Layout.ActiveLayout.LineHeight;
+            return new Size(viewWidth + margin * 2, viewHeight * lineHeight + this.TextTitleHeight + margin * 2);
         }
 
         public void PaintTo(Graphics g)
@@ -488,7 +528,7 @@ namespace Belrovik.Forms
                 for (int i = 0; i < this.manager.ViewCount; i++)
                 {
                     TextView textView = this.GetTextView(i);
-                    int width = textView.TextItem.Layout.ActiveLayout.Width;
+                    int width = textView.TextItem.Layout.ActiveLayout.Width + textView.TextItem.Layout.ActiveLayout.LineNumberWidth;
                     viewWidth += width;
                 }
                 viewWidth += diffViewWidth * (this.manager.ViewCount - 1);
@@ -506,7 +546,7 @@ namespace Belrovik.Forms
                 for (int i = 0; i < this.manager.ViewCount; i++)
                 {
                     TextView textView = this.GetTextView(i);
-                    int width = textView.TextItem.Layout.ActiveLayout.Width;
+                    int width = textView.TextItem.Layout.ActiveLayout.Width + textView.TextItem.Layout.ActiveLayout.LineNumberWidth;
                     int startY = basePositionList[i] * text_lineHeight;
 
                     textView.PaintTo(g, new Rectangle(viewWidth, startY, width, (viewHeight - basePositionList[i]) * text_lineHeight));
@@ -637,6 +677,9 @@ namespace Belrovik.Forms
                 for (int i = 0; i < viewCount; i++)
                 {
                     TextView textView = (TextView)this.views[i * 2];
+                    // Mono repaints this control inside a pane's Hide(), while ViewManager has the pane disabled.
+                    if (textView.TextItem == null)
+                        continue;
                     Rectangle headerRect = textView.Bounds;
                     headerRect.Y = 0;
                     headerRect.Height = this.TextTitleHeight;
@@ -1028,7 +1071,7 @@ namespace Belrovik.Forms
 
         private void ReadyDrawResource()
         {
-            this.drawResource_text[0] = new TextLayout.LayoutDrawResource();
+            this.drawResource_text[0] = new SeldaDor.TextLayout.LayoutDrawResource();
             this.drawResource_text[0].Same_Background = this.drawResource.Background_Same;
             this.drawResource_text[0].DiffLeft_Background = this.drawResource.Background_DiffHalf2;
             this.drawResource_text[0].DiffRight_Background = this.drawResource.Background_DiffHalf1;
@@ -1043,6 +1086,8 @@ namespace Belrovik.Forms
             this.drawResource_text[0].TextSelected_Text = new SolidBrush(SystemColors.HighlightText);
             this.drawResource_text[0].TextNonSelected_Text = this.drawResource.Text;
             this.drawResource_text[0].LineNumber_Visible = this.drawConfig.ShowLineNumber;
+            this.drawResource_text[0].LineNumber_PaddingLeft = 4;
+            this.drawResource_text[0].LineNumber_PaddingRight = 4;
             this.drawResource_text[0].CaretWidth = this.drawConfig.CaretWidth;
 
             if (this.drawConfig.UseCustomFont)
