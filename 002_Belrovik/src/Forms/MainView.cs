@@ -525,20 +525,9 @@ namespace Belrovik.Forms
             using (HeaderDrawResource headerDraw = new HeaderDrawResource(g, this.drawResource.TitleFont))
             using (Pen diffHalfPen = new Pen(this.drawConfig.Background_Out.ToColor(), 1))
             {
-                for (int i = 0; i < this.manager.ViewCount; i++)
-                {
-                    TextView textView = this.GetTextView(i);
-                    int width = textView.TextItem.Layout.ActiveLayout.Width + textView.TextItem.Layout.ActiveLayout.LineNumberWidth;
-                    viewWidth += width;
-                }
-                viewWidth += diffViewWidth * (this.manager.ViewCount - 1);
-
                 float margin = diffHalfPen.Width + 16;
 
-                RectangleF backgroundRect = new RectangleF(0, 0,
-                    viewWidth + margin * 2,
-                    viewHeight * text_lineHeight + this.TextTitleHeight + margin * 2);
-                g.FillRectangle(this.drawResource.Background_Same, backgroundRect);
+                g.FillRectangle(this.drawResource.Background_Same, new Rectangle(Point.Empty, this.GetPaintSize()));
 
                 g.TranslateTransform(margin, this.TextTitleHeight + margin);
 
