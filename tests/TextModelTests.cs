@@ -101,6 +101,24 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
+		public void ReloadWithAutomaticAfterPinnedEncodingDetectsAgain()
+		{
+			// 現在の設定で再読込 with euc-jp, then with 自動選択, twice.
+			TextItem item = FileItem(Write("u.txt", "漢字とかな\n", new UTF8Encoding(false)));
+			item.Ready();
+			for (int round = 0; round < 2; round++) {
+				item.SetSourceEncoding(AppUtility.String_to_EncodingList("euc-jp"));
+				item.Release();
+				item.Ready();
+				Assert.AreEqual("euc-jp", item.Encoding.WebName);
+				item.SetSourceEncoding(AppUtility.String_to_EncodingList(null));
+				item.Release();
+				item.Ready();
+				Assert.AreEqual(new[] { "漢字とかな", "" }, item.Text, "round " + round);
+			}
+		}
+
+		[Test]
 		public void InputFilterChangesTextAndMapsPositionsBack()
 		{
 			// The default "C++コメントを削除" filter: two rules, so the second maps through the first.
@@ -176,7 +194,7 @@ namespace Belrovik.Tests
 		{
 			Assert.AreEqual("開く", AppUtility.NormalizeCommandName("開く(&O)..."));
 			Assert.AreEqual("File", AppUtility.NormalizeCommandName("&File"));
-			Assert.AreSame(AppUtility.JapaneseEncodingList, AppUtility.String_to_EncodingList(null));
+			Assert.AreEqual(AppUtility.JapaneseEncodingList, AppUtility.String_to_EncodingList(null));
 			Assert.AreEqual(932, AppUtility.String_to_EncodingList("Shift-JIS")[0].CodePage);
 			Encoding[] back = AppUtility.EncodingName_to_Encoding(
 				AppUtility.Encoding_to_EncodingName(AppUtility.JapaneseEncodingList));

@@ -80,7 +80,7 @@ namespace SeldaDor.Utility {
 
 		/// <summary>設定の文字コード名から試すリストへ。null は自動判別。</summary>
 		public static Encoding[] String_to_EncodingList(string name) {
-			if (name == null) return JapaneseEncodingList;
+			if (name == null) return (Encoding[])JapaneseEncodingList.Clone();
 			return new Encoding[] { Encoding.GetEncoding(name) };
 		}
 	}
