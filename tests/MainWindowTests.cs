@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using NUnit.Framework;
@@ -107,6 +109,35 @@ namespace Belrovik.Tests
 			Assert.AreEqual(SyncVScrollMode.Cursor, loaded.MainViewConfig.SyncVScrollMode);
 			Assert.IsTrue(loaded.MenuShortcutConfig.ItemList[0].Key == item.Key);
 			Assert.AreEqual(Shortcut.CtrlShiftF7, loaded.MenuShortcutConfig.ItemList[0].Key.Shortcut);
+		}
+
+		[Test]
+		public void InputFilterEditor_UpDownKeepEveryFilterAndRule()
+		{
+			InputFilterConfig config = new InputFilterConfig();
+			InputFilterEditor editor = new InputFilterEditor(config);
+			editor.Show();
+			ListView filters = (ListView)editor.Controls.Find("listViewFilterSet", true)[0];
+			ListView rules = (ListView)editor.Controls.Find("listViewRegexList", true)[0];
+			Action<string> call = name => typeof(InputFilterEditor).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+
+			filters.Items[4].Selected = true;	// XML, the last
+			rules.Items[1].Selected = true;		// \r up, then down past \n
+			call("Regex_Up");
+			call("Regex_Down");
+			call("Regex_Down");
+			call("Filter_Up");
+			filters.Items[2].Selected = true;	// タブと空白を削除, a middle one
+			call("Filter_Up");
+			call("Filter_Down");
+			call("Filter_Down");
+			editor.Close();
+
+			Assert.AreEqual(new[] { "なし", "行末の空白を削除", "XML", "タブと空白を削除", "C++コメントを削除" },
+				Array.ConvertAll(config.FilterList, f => f.Title));
+			Assert.AreEqual(2, config.FilterList[4].RegexList.Length);
+			Assert.AreEqual(new[] { "^[\\t ]+", "\\n", "\\r" },
+				config.FilterList[2].RegexList.Take(3).Select(r => r.Pattern));
 		}
 
 		[Test]

@@ -583,6 +583,7 @@ namespace Belrovik.Forms
 			// Index 0 cannot move up. Filter_Down likewise stops at Count-1.
 			if(index == -1 || index == 0) return;
 			ListViewItem item = listViewFilterSet.Items[index];
+			item.Selected = false;
 			listViewFilterSet.Items.RemoveAt( index );
 			item = listViewFilterSet.Items.Insert( index-1, item );
 			item.Selected = true;
@@ -593,6 +594,7 @@ namespace Belrovik.Forms
 			int index = selectedFilter;
 			if(index == -1 || index == listViewFilterSet.Items.Count-1) return;
 			ListViewItem item = listViewFilterSet.Items[index];
+			item.Selected = false;
 			listViewFilterSet.Items.RemoveAt( index );
 			item = listViewFilterSet.Items.Insert( index+1, item );
 			item.Selected = true;
@@ -643,6 +645,7 @@ namespace Belrovik.Forms
 			int index = selectedRegex;
 			if(index == -1 || index == 0) return;
 			ListViewItem item = listViewRegexList.Items[index];
+			item.Selected = false;
 			listViewRegexList.Items.RemoveAt( index );
 			item = listViewRegexList.Items.Insert( index-1, item );
 			item.Selected = true;
@@ -653,6 +656,7 @@ namespace Belrovik.Forms
 			int index = selectedRegex;
 			if(index == -1 || index == listViewRegexList.Items.Count-1) return;
 			ListViewItem item = listViewRegexList.Items[index];
+			item.Selected = false;
 			listViewRegexList.Items.RemoveAt( index );
 			item = listViewRegexList.Items.Insert( index+1, item );
 			item.Selected = true;
