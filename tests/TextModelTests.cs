@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using NUnit.Framework;
+using Belrovik.Config;
 using SeldaDor;
 using SeldaDor.Diff;
 using SeldaDor.Text;
@@ -105,7 +106,7 @@ namespace Belrovik.Tests
 		{
 			// The default "C++コメントを削除" filter: two rules, so the second maps through the first.
 			InputFilter filter = new InputFilter("C++コメントを削除", new ReplaceRegex[] {
-				new ReplaceRegex("//.*$", ""), new ReplaceRegex("[ \\t]$", "") });
+				new ReplaceRegex("//.*$", ""), new ReplaceRegex("[ \\t]+$", "") });
 			TextItem item = new TextItem(new TextSource_String("t", "x = 1; // c\ny z\n"), filter, new InputFilter());
 			item.OriginalCaretPos = new TextPos(1, 2);
 			item.Ready();
@@ -122,6 +123,24 @@ namespace Belrovik.Tests
 			spaces.Ready();
 			Assert.AreEqual(new[] { "a b\tc" }, spaces.Text);
 			Assert.AreEqual(new[] { "abc" }, spaces.CompareText);
+		}
+
+		[Test]
+		public void DefaultTrailingBlankFilterMakesLinesCompareEqual()
+		{
+			InputFilter filter = new InputFilterConfig().FilterList[1];
+			Assert.AreEqual("行末の空白を削除", filter.Title);
+			DataManager manager = new DataManager();
+			try {
+				manager.Start();
+				manager.Insert(0, new TextItem[] {
+					new TextItem(new TextSource_String("a", "alpha\nbeta \t \n"), new InputFilter(), filter),
+					new TextItem(new TextSource_String("b", "alpha\nbeta\n"), new InputFilter(), filter) });
+				Assert.IsTrue(manager.TemporaryReady(0, 2));
+				Assert.AreEqual(1, manager.GetDiffItem(0).line.Count);
+			} finally {
+				manager.Dispose();
+			}
 		}
 
 		[Test]

@@ -528,14 +528,14 @@ namespace Belrovik.Config {
 				new InputFilter("なし",			new ReplaceRegex[] {
 				}),
 				new InputFilter("行末の空白を削除",	new ReplaceRegex[] {
-					new ReplaceRegex("[ \\t]$",			"")
+					new ReplaceRegex("[ \\t]+$",			"")
 				}),
 				new InputFilter("タブと空白を削除",		new ReplaceRegex[] {
 					new ReplaceRegex("[ \\t]*",			"")
 				}),
 				new InputFilter("C++コメントを削除",	new ReplaceRegex[] {
 					new ReplaceRegex("//.*$",			""),
-					new ReplaceRegex("[ \\t]$",			""),
+					new ReplaceRegex("[ \\t]+$",			""),
 				}),
 				new InputFilter("XML",			new ReplaceRegex[] {
 					new ReplaceRegex("^[\\t ]+",                          ""),
