@@ -112,6 +112,29 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
+		public void ConfigForm_CancelLeavesTheSettings()
+		{
+			new AppMgr();
+			MainForm form = new MainForm(new string[0]);
+			try
+			{
+				AppConfig config = (AppConfig)typeof(MainForm).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+				ConfigForm dialog = new ConfigForm(Find<MainView>(form).First(), Find<OutlineView>(form).First(), config, form.Menu);
+				Action<string, object[]> call = (name, args) => typeof(ConfigForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, args);
+				dialog.Controls.Find("textBox_TabSize", true)[0].Text = "3";
+				call("textBox_TabSize_Validating", new object[] { null, new System.ComponentModel.CancelEventArgs() });
+				Assert.AreEqual(3, dialog.AppConfig.ViewDrawConfig.TabSize);
+				call("button_Cancel_Click", new object[] { null, EventArgs.Empty });
+				Assert.AreEqual(4, config.ViewDrawConfig.TabSize);
+			}
+			finally
+			{
+				form.Close();
+				form.Dispose();
+			}
+		}
+
+		[Test]
 		public void InputFilterEditor_UpDownKeepEveryFilterAndRule()
 		{
 			InputFilterConfig config = new InputFilterConfig();

@@ -69,12 +69,11 @@ namespace Belrovik.Config {
 		public string				ManualPath						= null;
 
 		/// <summary>
-		/// Only some members are copied. DataManagerConfig, ViewManagerConfig, DebugConfig and
-		/// InputFilterConfig are shared with this instance, and members not assigned here keep
-		/// fresh defaults.
+		/// The members the settings dialog edits are copied. DebugConfig, InputFilterConfig,
+		/// MainFormConfig, FindConfig and CmdLineInputFormConfig are shared with this instance.
 		/// </summary>
 		public AppConfig Clone() {
-			AppConfig newConfig = new AppConfig();
+			AppConfig newConfig = (AppConfig)this.MemberwiseClone();
 
 			newConfig.MainWindowState = MainWindowState.Clone();
 			newConfig.MainViewConfig = MainViewConfig.Clone();

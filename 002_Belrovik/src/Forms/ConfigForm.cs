@@ -102,14 +102,14 @@ namespace Belrovik.Forms
 
 			this.mainView = mainView;
 			this.outlineView = outlineView;
-			// The live view settings are copied into appConfig before the snapshot is taken, so
-			// oldConfig holds exactly what mainView shows when the dialog opens.
+			// The live view settings are copied into appConfig before the copy is taken, so
+			// both hold exactly what mainView shows when the dialog opens.
 			appConfig.MainViewConfig = mainView.ViewConfig.Clone();
-			// Snapshot taken before any edit; Cancel pushes its draw and view settings back to
-			// mainView.
-			this.oldConfig = appConfig.Clone();
-			// Edits are written straight into the caller's instance, not into a copy, and the
-			// AppConfig property returns this same instance.
+			// The caller's instance is left as it was; Cancel pushes its settings back to the
+			// views.
+			this.oldConfig = appConfig;
+			// Edits are written into a copy, which the AppConfig property returns for OK.
+			appConfig = appConfig.Clone();
 			this.appConfig = appConfig;
 
 			this.Update_Colors();
@@ -1366,13 +1366,13 @@ namespace Belrovik.Forms
 		}
 
 		/// <summary>
-		/// Only mainView's draw and view settings are restored here; outline colours pushed to
-		/// outlineView are not.
+		/// The previews on mainView and outlineView are put back to the caller's settings.
 		/// </summary>
 		private void button_Cancel_Click(object sender, System.EventArgs e)
 		{
 			this.mainView.DrawConfig = oldConfig.ViewDrawConfig;
 			this.mainView.ViewConfig = oldConfig.MainViewConfig;
+			this.outlineView.Config = oldConfig.OutlineViewConfig;
 		}
 
 		/// <summary>
