@@ -69,12 +69,11 @@ namespace Belrovik.Config {
 		public string				ManualPath						= null;
 
 		/// <summary>
-		/// Only some members are copied. DataManagerConfig, ViewManagerConfig, DebugConfig and
-		/// InputFilterConfig are shared with this instance, and members not assigned here keep
-		/// fresh defaults.
+		/// The members the settings dialog edits are copied. DebugConfig, InputFilterConfig,
+		/// MainFormConfig, FindConfig and CmdLineInputFormConfig are shared with this instance.
 		/// </summary>
 		public AppConfig Clone() {
-			AppConfig newConfig = new AppConfig();
+			AppConfig newConfig = (AppConfig)this.MemberwiseClone();
 
 			newConfig.MainWindowState = MainWindowState.Clone();
 			newConfig.MainViewConfig = MainViewConfig.Clone();
@@ -528,14 +527,14 @@ namespace Belrovik.Config {
 				new InputFilter("なし",			new ReplaceRegex[] {
 				}),
 				new InputFilter("行末の空白を削除",	new ReplaceRegex[] {
-					new ReplaceRegex("[ \\t]$",			"")
+					new ReplaceRegex("[ \\t]+$",			"")
 				}),
 				new InputFilter("タブと空白を削除",		new ReplaceRegex[] {
 					new ReplaceRegex("[ \\t]*",			"")
 				}),
 				new InputFilter("C++コメントを削除",	new ReplaceRegex[] {
 					new ReplaceRegex("//.*$",			""),
-					new ReplaceRegex("[ \\t]$",			""),
+					new ReplaceRegex("[ \\t]+$",			""),
 				}),
 				new InputFilter("XML",			new ReplaceRegex[] {
 					new ReplaceRegex("^[\\t ]+",                          ""),
