@@ -958,6 +958,7 @@ namespace Belrovik.Forms
 
         private void OnWorkFinished()
         {
+            this.Invalidate(false);
             this.Update();
         }
 
