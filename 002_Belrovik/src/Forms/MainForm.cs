@@ -1477,6 +1477,9 @@ namespace Belrovik.Forms
 		// アクティベートされた時
 		private void MainForm_Activated(object sender, System.EventArgs e)
 		{
+			// ダイアログが閉じた後もキーがアクティブなビューに届くようにする
+			if (mainView != null)
+				mainView.FocusActiveView();
 			// データ全更新
 			if (config.DataManagerConfig.AutoUpdate)
                 if (dataManager != null)

@@ -352,6 +352,14 @@ namespace Belrovik.Forms
             }
         }
 
+        public void FocusActiveView()
+        {
+            if (this.manager.ActiveViewIndex != -1)
+            {
+                this.GetTextView(this.manager.ActiveViewIndex).Focus();
+            }
+        }
+
         public void CaretSyncScroll()
         {
             if (this.autoCaretSync == false)

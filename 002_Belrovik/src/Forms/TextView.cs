@@ -848,6 +848,7 @@ namespace Belrovik.Forms
 		void QuerySetActive()
 		{
 			ParentView.SetActiveView(this);
+			Focus();
 		}
 
 		#region ---- ClientControl ----
