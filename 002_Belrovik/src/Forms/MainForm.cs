@@ -2169,10 +2169,10 @@ namespace Belrovik.Forms
 					string title = string.Format("クリップボード:{0}", DateTime.Now);
 					TextSource source = new TextSource_String(title, text);
 					TextItem item = new TextItem(source, config.InputFilterConfig.InputFilter, config.InputFilterConfig.CompareFilter);
-					int index = Math.Max(0, viewManager.ActiveViewIndex);
-					viewManager.Insert(index, new TextItem[] { item });
+					int index = viewManager.ViewFirst + Math.Max(0, viewManager.ActiveViewIndex);
+					viewManager.Insert(index - viewManager.ViewFirst, new TextItem[] { item });
 					// Only the text case activates the inserted item.
-					viewManager.SetActiveView(index);
+					viewManager.SetActiveView_ByDataIndex(index);
 				}
 			}
 			catch
