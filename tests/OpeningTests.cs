@@ -121,6 +121,20 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
+		public void RelativePathsAreKeptFullAndSubversionAsGiven()
+		{
+			string cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = dir;
+			try {
+				OpenInfo info = Parse("a.txt", "sub/?.*\\.txt", "Subversion:w/r.txt[HEAD]");
+				Assert.AreEqual(new[] { Path.Combine(dir, "a.txt"), Path.Combine(dir, "sub/?.*\\.txt"), "Subversion:w/r.txt[HEAD]" },
+					Array.ConvertAll(info.Groups[0].ItemGroups, g => g.Path));
+			} finally {
+				Environment.CurrentDirectory = cwd;
+			}
+		}
+
+		[Test]
 		public void OpenInsertsTextsInOrderAndSetsActiveFileAndCaret()
 		{
 			string a = Write("a.txt", "a\n"), b = Write("b.txt", "b\nbb\n"), c = Write("c.txt", "c\n"), d = Write("d.txt", "d\n");

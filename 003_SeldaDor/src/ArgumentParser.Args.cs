@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.IO;
 using SeldaDor.Text;
 using SeldaDor.Utility;
 
@@ -44,7 +45,7 @@ namespace SeldaDor
 		{
 			if (isPath || !arg.StartsWith("-"))
 			{
-				itemGroups.Add(new OpenInfo.ItemGroup(arg, encodingList, inputFilterName, compareFilterName, nextTitle));
+				itemGroups.Add(new OpenInfo.ItemGroup(ToFullPath(arg), encodingList, inputFilterName, compareFilterName, nextTitle));
 				// タイトルは次のパスにだけ付ける．
 				nextTitle = null;
 				return;
@@ -75,6 +76,16 @@ namespace SeldaDor
 				default:
 					throw new Exception("未知のオプション \"" + arg + "\" が指定されました。");
 			}
+		}
+
+		// パスを現在のフォルダからの絶対パスにする(フォルダ パターンは最初の'?'の前まで)．Subversion: の引数はそのまま．
+		private static string ToFullPath(string path)
+		{
+			int i = path.IndexOf('?');
+			string head = (i == -1) ? path : path.Substring(0, i);
+			if (head.Length == 0 || path.StartsWith("Subversion:"))
+				return path;
+			return Path.GetFullPath(head) + path.Substring(head.Length);
 		}
 
 		// エンコーディング名のリストを求める．null の場合は自動判別のリスト．
