@@ -377,7 +377,10 @@ namespace Belrovik.Forms
             errorWindow = new ErrorForm(this, dataManager);
             // (-1, -1) marks a size that has not been saved.
             if (config.ErrorWindowSize.Width != -1)
+            {
                 errorWindow.Size = config.ErrorWindowSize;
+                errorWindow.AutoScale = false;
+            }
 
 
             Update();
@@ -2108,7 +2111,10 @@ namespace Belrovik.Forms
 			CmdLineInputForm form = new CmdLineInputForm();
 			// A stored width of -1 means no saved size, so the dialog keeps its designer size.
 			if (config.CmdLineInputFormConfig.WindowSize.Width != -1)
+			{
 				form.Size = config.CmdLineInputFormConfig.WindowSize;
+				form.AutoScale = false;
+			}
 			form.CmdLine = config.CmdLineInputFormConfig.LastCommandLine;
 
 			if (form.ShowDialog(this) == DialogResult.OK)
