@@ -84,6 +84,46 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
+		public void FileOutput_TxtNameUnderAllFiles_ReportsTheVisibleFilesAfterARangeMove()
+		{
+			string[] files = new string[3];
+			for (int i = 0; i < 3; i++)
+				File.WriteAllText(files[i] = Path.Combine(home, i + ".txt"), i < 2 ? "same\nx\n" : "same\ny\n");
+			string report = Path.Combine(home, "report.txt");
+			new AppMgr();
+			MainForm form = new MainForm(files);
+			try
+			{
+				MainView mainView = new List<MainView>(Find<MainView>(form))[0];
+				Assert.IsTrue(WaitFor(() => new List<TextView>(Find<TextView>(mainView)).Exists(v => v.Visible && v.IsReadyEx)));
+				Assert.AreEqual(1, mainView.ViewManager.MoveViewRange(1));
+
+				// The save dialog opens on 全てのファイル (*.*). Mono's dialog: the name goes in its one
+				// editable combo box, and its accept button saves.
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+				timer.Tick += delegate
+				{
+					foreach (Form dialog in Application.OpenForms)
+						if (dialog.Modal)
+						{
+							timer.Stop();
+							new List<ComboBox>(Find<ComboBox>(dialog)).Find(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = report;
+							dialog.AcceptButton.PerformClick();
+							return;
+						}
+				};
+				timer.Start();
+				((MenuItem)typeof(MainForm).GetField("menuItem_File_Output", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form)).PerformClick();
+				Assert.AreEqual(string.Format("**** {0}:0\nsame\nx\n\n**** {1}:0\nsame\ny\n\n****\n\n", files[1], files[2]), File.ReadAllText(report).Replace("\r", ""));
+			}
+			finally
+			{
+				form.Close();
+				form.Dispose();
+			}
+		}
+
+		[Test]
 		public void AppConfig_FirstStartDefaults_SaveAndLoadBack()
 		{
 			AppConfig config = AppConfig.Load();

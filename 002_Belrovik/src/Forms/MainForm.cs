@@ -2263,9 +2263,9 @@ namespace Belrovik.Forms
 					return;
 
 				int filterIndex = dialog.FilterIndex;
-				// For "All files" the format is chosen from the extension. An emf file gets the
-				// EMF+EMF+ dual format (3). Any other extension keeps 7, which has no case below,
-				// so nothing is written.
+				// For "All files" the format is chosen from the extension. A txt file gets the
+				// text report (1), an emf file the EMF+EMF+ dual format (3). Any other extension
+				// keeps 7, which has no case below, so nothing is written.
 				if (filterIndex == 7)
 				{
 					// 全てのファイルの場合は拡張子から判断する
@@ -2276,13 +2276,15 @@ namespace Belrovik.Forms
 						filterIndex = 5;
 					else if (fileName.EndsWith("png"))
 						filterIndex = 6;
+					else if (fileName.EndsWith("txt"))
+						filterIndex = 1;
 				}
 
 				switch (filterIndex)
 				{
 					case 1:
 						// The report covers only the files in the visible view range.
-						ReportFileMaker maker = new ReportFileMaker(dataManager, new IntRange(viewManager.ViewFirst, viewManager.ViewCount));
+						ReportFileMaker maker = new ReportFileMaker(dataManager, new IntRange(viewManager.ViewFirst, viewManager.ViewFirst + viewManager.ViewCount));
 						using (TextWriter writer = new StreamWriter(dialog.FileName))
 						{
 							ReportFileMaker.FCTypeReportConfig reportConfig = new ReportFileMaker.FCTypeReportConfig();
