@@ -66,7 +66,7 @@ namespace Belrovik.Config {
 		public FindConfig			FindConfig						= new FindConfig();
 		public InputFilterConfig	InputFilterConfig				= new InputFilterConfig();
 		public CmdLineInputFormConfig	CmdLineInputFormConfig			= new CmdLineInputFormConfig();
-		public string				ManualPath						= null;
+		public string				ManualPath						= "README.txt";
 
 		/// <summary>
 		/// Only some members are copied. DataManagerConfig, ViewManagerConfig, DebugConfig and
