@@ -121,14 +121,16 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
-		public void RelativePathsAreKeptFullAndSubversionAsGiven()
+		public void RelativePathsAndActiveFileIdAreKeptFullAndSubversionAsGiven()
 		{
 			string cwd = Environment.CurrentDirectory;
 			Environment.CurrentDirectory = dir;
 			try {
-				OpenInfo info = Parse("a.txt", "sub/?.*\\.txt", "Subversion:w/r.txt[HEAD]");
+				OpenInfo info = Parse("-ActiveFileId=a.txt", "a.txt", "sub/?.*\\.txt", "Subversion:w/r.txt[HEAD]");
 				Assert.AreEqual(new[] { Path.Combine(dir, "a.txt"), Path.Combine(dir, "sub/?.*\\.txt"), "Subversion:w/r.txt[HEAD]" },
 					Array.ConvertAll(info.Groups[0].ItemGroups, g => g.Path));
+				// The active file is named as the program names its text, by the full path.
+				Assert.AreEqual(Path.Combine(dir, "a.txt"), info.ActiveFileId);
 			} finally {
 				Environment.CurrentDirectory = cwd;
 			}

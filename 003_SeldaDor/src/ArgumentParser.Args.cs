@@ -63,7 +63,7 @@ namespace SeldaDor
 				case "-NextTitle": nextTitle = value; break;
 				case "-SortType": SetSortType(value); break;
 				case "-ViewCount": SetViewCount(value); break;
-				case "-ActiveFileId": activeFileId = value; break;
+				case "-ActiveFileId": activeFileId = ToFullPath(value); break;
 				case "-CaretPos":
 					point = ParsePoint(name, value);
 					caretPos = new TextPos(point.X, point.Y);
