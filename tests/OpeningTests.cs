@@ -121,6 +121,22 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
+		public void RelativePathsAndActiveFileIdAreKeptFullAndSubversionAsGiven()
+		{
+			string cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = dir;
+			try {
+				OpenInfo info = Parse("-ActiveFileId=a.txt", "a.txt", "sub/?.*\\.txt", "Subversion:w/r.txt[HEAD]");
+				Assert.AreEqual(new[] { Path.Combine(dir, "a.txt"), Path.Combine(dir, "sub/?.*\\.txt"), "Subversion:w/r.txt[HEAD]" },
+					Array.ConvertAll(info.Groups[0].ItemGroups, g => g.Path));
+				// The active file is named as the program names its text, by the full path.
+				Assert.AreEqual(Path.Combine(dir, "a.txt"), info.ActiveFileId);
+			} finally {
+				Environment.CurrentDirectory = cwd;
+			}
+		}
+
+		[Test]
 		public void OpenInsertsTextsInOrderAndSetsActiveFileAndCaret()
 		{
 			string a = Write("a.txt", "a\n"), b = Write("b.txt", "b\nbb\n"), c = Write("c.txt", "c\n"), d = Write("d.txt", "d\n");

@@ -377,7 +377,10 @@ namespace Belrovik.Forms
             errorWindow = new ErrorForm(this, dataManager);
             // (-1, -1) marks a size that has not been saved.
             if (config.ErrorWindowSize.Width != -1)
+            {
                 errorWindow.Size = config.ErrorWindowSize;
+                errorWindow.AutoScale = false;
+            }
 
 
             Update();
@@ -1477,6 +1480,9 @@ namespace Belrovik.Forms
 		// アクティベートされた時
 		private void MainForm_Activated(object sender, System.EventArgs e)
 		{
+			// ダイアログが閉じた後もキーがアクティブなビューに届くようにする
+			if (mainView != null)
+				mainView.FocusActiveView();
 			// データ全更新
 			if (config.DataManagerConfig.AutoUpdate)
                 if (dataManager != null)
@@ -2105,7 +2111,10 @@ namespace Belrovik.Forms
 			CmdLineInputForm form = new CmdLineInputForm();
 			// A stored width of -1 means no saved size, so the dialog keeps its designer size.
 			if (config.CmdLineInputFormConfig.WindowSize.Width != -1)
+			{
 				form.Size = config.CmdLineInputFormConfig.WindowSize;
+				form.AutoScale = false;
+			}
 			form.CmdLine = config.CmdLineInputFormConfig.LastCommandLine;
 
 			if (form.ShowDialog(this) == DialogResult.OK)
@@ -2166,10 +2175,10 @@ namespace Belrovik.Forms
 					string title = string.Format("クリップボード:{0}", DateTime.Now);
 					TextSource source = new TextSource_String(title, text);
 					TextItem item = new TextItem(source, config.InputFilterConfig.InputFilter, config.InputFilterConfig.CompareFilter);
-					int index = Math.Max(0, viewManager.ActiveViewIndex);
-					viewManager.Insert(index, new TextItem[] { item });
+					int index = viewManager.ViewFirst + Math.Max(0, viewManager.ActiveViewIndex);
+					viewManager.Insert(index - viewManager.ViewFirst, new TextItem[] { item });
 					// Only the text case activates the inserted item.
-					viewManager.SetActiveView(index);
+					viewManager.SetActiveView_ByDataIndex(index);
 				}
 			}
 			catch
@@ -2254,9 +2263,9 @@ namespace Belrovik.Forms
 					return;
 
 				int filterIndex = dialog.FilterIndex;
-				// For "All files" the format is chosen from the extension. An emf file gets the
-				// EMF+EMF+ dual format (3). Any other extension keeps 7, which has no case below,
-				// so nothing is written.
+				// For "All files" the format is chosen from the extension. A txt file gets the
+				// text report (1), an emf file the EMF+EMF+ dual format (3). Any other extension
+				// keeps 7, which has no case below, so nothing is written.
 				if (filterIndex == 7)
 				{
 					// 全てのファイルの場合は拡張子から判断する
@@ -2267,13 +2276,15 @@ namespace Belrovik.Forms
 						filterIndex = 5;
 					else if (fileName.EndsWith("png"))
 						filterIndex = 6;
+					else if (fileName.EndsWith("txt"))
+						filterIndex = 1;
 				}
 
 				switch (filterIndex)
 				{
 					case 1:
 						// The report covers only the files in the visible view range.
-						ReportFileMaker maker = new ReportFileMaker(dataManager, new IntRange(viewManager.ViewFirst, viewManager.ViewCount));
+						ReportFileMaker maker = new ReportFileMaker(dataManager, new IntRange(viewManager.ViewFirst, viewManager.ViewFirst + viewManager.ViewCount));
 						using (TextWriter writer = new StreamWriter(dialog.FileName))
 						{
 							ReportFileMaker.FCTypeReportConfig reportConfig = new ReportFileMaker.FCTypeReportConfig();

@@ -352,6 +352,14 @@ namespace Belrovik.Forms
             }
         }
 
+        public void FocusActiveView()
+        {
+            if (this.manager.ActiveViewIndex != -1)
+            {
+                this.GetTextView(this.manager.ActiveViewIndex).Focus();
+            }
+        }
+
         public void CaretSyncScroll()
         {
             if (this.autoCaretSync == false)
@@ -958,6 +966,7 @@ namespace Belrovik.Forms
 
         private void OnWorkFinished()
         {
+            this.Invalidate(false);
             this.Update();
         }
 
