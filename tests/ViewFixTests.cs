@@ -72,33 +72,59 @@ namespace Belrovik.Tests
 		{
 			// Paging hides every pane while the ViewManager has them disabled; Mono repaints the
 			// MainView inside Hide().
+			WithMainForm(4, manager =>
+			{
+				Assert.AreEqual(2, manager.MoveViewRange(manager.ViewCount));
+				Assert.AreEqual(-2, manager.MoveViewRange(-manager.ViewCount));
+				Assert.AreEqual(0, manager.ActiveViewIndex);
+			});
+		}
+
+		[Test, Apartment(System.Threading.ApartmentState.STA)]
+		public void MainForm_GrowsThePaneCountOverThreeFiles()
+		{
+			// 表示ファイル数を増やす: the line-compare view is resized for three panes.
+			WithMainForm(3, manager =>
+			{
+				manager.ViewCountMax++;
+				Assert.AreEqual(3, manager.ViewCount);
+			});
+		}
+
+		// Opens count files in a shown MainForm under its own HOME and runs job once the panes are ready.
+		static void WithMainForm(int count, Action<SeldaDor.ViewManager> job)
+		{
 			string oldHome = Environment.GetEnvironmentVariable("HOME");
 			string home = Path.Combine(Path.GetTempPath(), "viewfix_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(home);
 			Environment.SetEnvironmentVariable("HOME", home);
-			string[] files = new string[4];
-			for (int i = 0; i < 4; ++i)
+			string[] files = new string[count];
+			for (int i = 0; i < count; ++i)
 			{
 				files[i] = Path.Combine(home, i + ".txt");
 				File.WriteAllText(files[i], "same\n" + i + "\n");
 			}
+			// An exception in a window message reaches Application.ThreadException, not the test.
+			Exception error = null;
+			System.Threading.ThreadExceptionEventHandler keep = (s, e) => error = e.Exception;
+			Application.ThreadException += keep;
 			new AppMgr();
 			MainForm form = new MainForm(files);
 			try
 			{
+				form.Show();
 				MainView mainView = (MainView)FindControl(form, typeof(MainView));
-				SeldaDor.ViewManager manager = mainView.ViewManager;
 				Func<bool> ready = () => ((TextView)FindControl(mainView, typeof(TextView))).IsReadyEx;
 				for (DateTime end = DateTime.Now.AddSeconds(20); !ready() && DateTime.Now < end; )
 					Application.DoEvents();
-				Assert.AreEqual(2, manager.MoveViewRange(manager.ViewCount));
-				Assert.AreEqual(-2, manager.MoveViewRange(-manager.ViewCount));
-				Assert.AreEqual(0, manager.ActiveViewIndex);
+				job(mainView.ViewManager);
+				Assert.IsNull(error);
 			}
 			finally
 			{
 				form.Close();
 				form.Dispose();
+				Application.ThreadException -= keep;
 				Environment.SetEnvironmentVariable("HOME", oldHome);
 				Directory.Delete(home, true);
 			}

@@ -232,12 +232,12 @@ namespace Belrovik.Forms {
         diffDataList = null;
         return;
       }
-      //テキスト1行当たり(上余白 + 1行と2行の間の行間 + 下余白)*テキストエリアの行数 + テキスト行間 * (テキストエリアの行数 - 1) + 絵の上下余白、でパネル全体の大きさを決める
-      Parent.Height = managerEx.ViewCount * (config.Padding_Top + mainView.DrawResource.Font.Height + config.Padding_Bottom) + (managerEx.ViewCount - 1) * config.LineSpaceHeight + config.Margin * 2;
       //TextViewと対応するテキストを保持する文字列配列を作成する。
       textDataList = new TextData[managerEx.ViewCount];
       //隣り合うテキスト同氏の対応表を保持する配列を作成する
       diffDataList = new DiffData[managerEx.ViewCount-1];
+      //テキスト1行当たり(上余白 + 1行と2行の間の行間 + 下余白)*テキストエリアの行数 + テキスト行間 * (テキストエリアの行数 - 1) + 絵の上下余白、でパネル全体の大きさを決める
+      Parent.Height = managerEx.ViewCount * (config.Padding_Top + mainView.DrawResource.Font.Height + config.Padding_Bottom) + (managerEx.ViewCount - 1) * config.LineSpaceHeight + config.Margin * 2;
       //Textの実体を得る
       UpdateTextData();
     }
