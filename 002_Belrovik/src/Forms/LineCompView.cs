@@ -172,7 +172,7 @@ namespace Belrovik.Forms {
     }
     
     /// <summary>TextView作業完了</summary>
-    private void mgr_WorkFinished() {UpdateTextData();}
+    private void mgr_WorkFinished() {UpdateTextCount();}
     /// <summary>集中表示同期作業完了</summary>
     private void mgr_CaretSyncFinished() {UpdateLineData();}
     /// <summary>TextViewの数が変更された</summary>
@@ -188,7 +188,7 @@ namespace Belrovik.Forms {
     /// <param name="index">ビューのインデックスを意味する値で0以上viewCount未満の値</param>
     /// <param name="item">textViewにセットされていたitem</param>
     private void managerEx_TextViewDisabled(int index, TextItem item) {
-      // Both lists are dropped together; they are rebuilt only when the view count is updated.
+      // Both lists are dropped together; WorkFinished or a view count change rebuilds them.
       textDataList = null;
       diffDataList = null;
       // Unsubscribing matches the subscription made when the view was enabled, so the item stops
