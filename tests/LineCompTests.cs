@@ -94,6 +94,10 @@ namespace Belrovik.Tests
 				// "def" starts further right in the right line, by the extra character's width.
 				object def = list.GetValue(2);
 				Assert.Greater((int)Field(Field(Field(def, "Right"), "Begin"), "PixelPos"), (int)Field(Field(Field(def, "Left"), "Begin"), "PixelPos"));
+				// A caret in "def", the last shared run, aligns that run (group 2), not the line ends (3).
+				object diff = Activator.CreateInstance(typeof(LineCompView).GetNestedType("DiffData", BindingFlags.NonPublic));
+				diff.GetType().GetField("MatchList").SetValue(diff, list);
+				Assert.AreEqual(2, diff.GetType().GetMethod("LeftChar_ToGroup").Invoke(diff, new object[] { 5 }));
 			} finally {
 				form.Close();
 				form.Dispose();

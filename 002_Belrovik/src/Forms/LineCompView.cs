@@ -64,17 +64,12 @@ namespace Belrovik.Forms {
       /// <param name="charPos">文字位置</param>
       /// <returns>グループ番号(0オリジン)</returns>
       public int LeftChar_ToGroup(int charPos) {
-        // Index 0 is never tested: a position before MatchList[1] belongs to group 0. The last
-        // entry is also skipped, so a position at or past the start of the last-but-one boundary's
-        // successor never returns Length-2 from inside the loop; it falls through to Length-1.
-        for (int i=1; i < MatchList.Length-1; i++) {
+        // Index 0 is never tested: a position before MatchList[1] belongs to group 0.
+        for (int i=1; i < MatchList.Length; i++) {
           //MatchList[0]は0のみ、MatchList[length-1]は文字数のみの範囲を取るので、その間に位置するものを探す
           //これが見つからない場合はlength-1を返す
           if (charPos < MatchList[i].Left.Begin.CharPos) return i-1;
         }
-        // Reached when charPos is at or beyond the start of every inner entry, or when MatchList
-        // has two or fewer entries. For three entries whose inner start is 10, charPos 4 gives 0
-        // and charPos 12 gives 2.
         return MatchList.Length-1;
       }
       
