@@ -153,7 +153,7 @@ namespace Belrovik.Forms {
     
     /// <summary>ビューの表示位置をスクロール状態としてあつかう必要があるので表示位置を更新する</summary>
     /// <param name="e">イベントデータ</param>
-    protected override void OnSizeChanged(EventArgs e) {UpdateOffset();}
+    protected override void OnSizeChanged(EventArgs e) {base.OnSizeChanged(e); UpdateOffset();}
 
     /// <summary>スクロールバーの描画、つまりTextViewのスクロールと連動してスクロールバーの両側の座標を合わせる描画を行う</summary>
     /// <param name="e">描画に使用するGDI+オブジェクトやら表示エリアやらを保持するイベントデータ</param>

@@ -80,6 +80,7 @@ namespace Belrovik.Forms
 
         protected override void OnSizeChanged(EventArgs e)
         {
+            base.OnSizeChanged(e);
             Invalidate();
         }
 
