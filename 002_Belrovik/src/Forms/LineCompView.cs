@@ -64,17 +64,12 @@ namespace Belrovik.Forms {
       /// <param name="charPos">文字位置</param>
       /// <returns>グループ番号(0オリジン)</returns>
       public int LeftChar_ToGroup(int charPos) {
-        // Index 0 is never tested: a position before MatchList[1] belongs to group 0. The last
-        // entry is also skipped, so a position at or past the start of the last-but-one boundary's
-        // successor never returns Length-2 from inside the loop; it falls through to Length-1.
-        for (int i=1; i < MatchList.Length-1; i++) {
+        // Index 0 is never tested: a position before MatchList[1] belongs to group 0.
+        for (int i=1; i < MatchList.Length; i++) {
           //MatchList[0]は0のみ、MatchList[length-1]は文字数のみの範囲を取るので、その間に位置するものを探す
           //これが見つからない場合はlength-1を返す
           if (charPos < MatchList[i].Left.Begin.CharPos) return i-1;
         }
-        // Reached when charPos is at or beyond the start of every inner entry, or when MatchList
-        // has two or fewer entries. For three entries whose inner start is 10, charPos 4 gives 0
-        // and charPos 12 gives 2.
         return MatchList.Length-1;
       }
       
@@ -158,7 +153,7 @@ namespace Belrovik.Forms {
     
     /// <summary>ビューの表示位置をスクロール状態としてあつかう必要があるので表示位置を更新する</summary>
     /// <param name="e">イベントデータ</param>
-    protected override void OnSizeChanged(EventArgs e) {UpdateOffset();}
+    protected override void OnSizeChanged(EventArgs e) {base.OnSizeChanged(e); UpdateOffset();}
 
     /// <summary>スクロールバーの描画、つまりTextViewのスクロールと連動してスクロールバーの両側の座標を合わせる描画を行う</summary>
     /// <param name="e">描画に使用するGDI+オブジェクトやら表示エリアやらを保持するイベントデータ</param>
@@ -172,7 +167,7 @@ namespace Belrovik.Forms {
     }
     
     /// <summary>TextView作業完了</summary>
-    private void mgr_WorkFinished() {UpdateTextData();}
+    private void mgr_WorkFinished() {UpdateTextCount();}
     /// <summary>集中表示同期作業完了</summary>
     private void mgr_CaretSyncFinished() {UpdateLineData();}
     /// <summary>TextViewの数が変更された</summary>
@@ -188,7 +183,7 @@ namespace Belrovik.Forms {
     /// <param name="index">ビューのインデックスを意味する値で0以上viewCount未満の値</param>
     /// <param name="item">textViewにセットされていたitem</param>
     private void managerEx_TextViewDisabled(int index, TextItem item) {
-      // Both lists are dropped together; they are rebuilt only when the view count is updated.
+      // Both lists are dropped together; WorkFinished or a view count change rebuilds them.
       textDataList = null;
       diffDataList = null;
       // Unsubscribing matches the subscription made when the view was enabled, so the item stops
@@ -232,12 +227,12 @@ namespace Belrovik.Forms {
         diffDataList = null;
         return;
       }
-      //テキスト1行当たり(上余白 + 1行と2行の間の行間 + 下余白)*テキストエリアの行数 + テキスト行間 * (テキストエリアの行数 - 1) + 絵の上下余白、でパネル全体の大きさを決める
-      Parent.Height = managerEx.ViewCount * (config.Padding_Top + mainView.DrawResource.Font.Height + config.Padding_Bottom) + (managerEx.ViewCount - 1) * config.LineSpaceHeight + config.Margin * 2;
       //TextViewと対応するテキストを保持する文字列配列を作成する。
       textDataList = new TextData[managerEx.ViewCount];
       //隣り合うテキスト同氏の対応表を保持する配列を作成する
       diffDataList = new DiffData[managerEx.ViewCount-1];
+      //テキスト1行当たり(上余白 + 1行と2行の間の行間 + 下余白)*テキストエリアの行数 + テキスト行間 * (テキストエリアの行数 - 1) + 絵の上下余白、でパネル全体の大きさを決める
+      Parent.Height = managerEx.ViewCount * (config.Padding_Top + mainView.DrawResource.Font.Height + config.Padding_Bottom) + (managerEx.ViewCount - 1) * config.LineSpaceHeight + config.Margin * 2;
       //Textの実体を得る
       UpdateTextData();
     }
