@@ -91,6 +91,19 @@ namespace Belrovik.Tests
 			});
 		}
 
+		[Test, Apartment(System.Threading.ApartmentState.STA)]
+		public void MainForm_ReloadFinishesItsWork()
+		{
+			// 再読込: the line-compare view rebuilds the caret lines it dropped when WorkFinished follows.
+			WithMainForm(2, manager =>
+			{
+				bool finished = false;
+				manager.WorkFinished += () => finished = true;
+				manager.Reload(0, 1);
+				Assert.IsTrue(finished);
+			});
+		}
+
 		// Opens count files in a shown MainForm under its own HOME and runs job once the panes are ready.
 		static void WithMainForm(int count, Action<SeldaDor.ViewManager> job)
 		{

@@ -718,6 +718,8 @@ namespace SeldaDor
 			SetActiveView( reloadData_activeView );
 			colorIndexFirst = reloadData_color;
 			ChangeColorIndex( 0, ViewCount );
+
+			FinishWork();
 		}
 
 		void OnCaretSyncFinished()
