@@ -69,8 +69,9 @@ namespace Belrovik.Config {
 		public string				ManualPath						= "README.txt";
 
 		/// <summary>
-		/// The members the settings dialog edits are copied. DebugConfig, InputFilterConfig,
-		/// MainFormConfig, FindConfig and CmdLineInputFormConfig are shared with this instance.
+		/// The members the settings dialog edits are copied; the two settings structs are copied by
+		/// value. DebugConfig, InputFilterConfig, MainFormConfig, FindConfig and
+		/// CmdLineInputFormConfig are shared with this instance.
 		/// </summary>
 		public AppConfig Clone() {
 			AppConfig newConfig = (AppConfig)this.MemberwiseClone();
@@ -80,14 +81,10 @@ namespace Belrovik.Config {
 			newConfig.OutlineViewConfig = OutlineViewConfig.Clone();
 			newConfig.LineCompViewConfig = LineCompViewConfig.Clone();
 
-			newConfig.DataManagerConfig = this.DataManagerConfig;
-			newConfig.ViewManagerConfig = this.ViewManagerConfig;
 			newConfig.ViewDrawConfig = this.ViewDrawConfig.Clone();
 
 			newConfig.ExternalToolConfig = this.ExternalToolConfig.Clone();
-			newConfig.DebugConfig = this.DebugConfig;
 			newConfig.MenuShortcutConfig = this.MenuShortcutConfig.Clone();
-			newConfig.InputFilterConfig = this.InputFilterConfig;
 
 			return newConfig;
 		}
