@@ -62,6 +62,38 @@ namespace Belrovik.Tests
 		}
 
 		[Test]
+		public void WrappingFollowsWidthAndSettings()
+		{
+			TextItem item = Load("aaaa bbbb cccc dddd eeee ffff");
+			using (Bitmap bmp = new Bitmap(10, 10))
+			using (Graphics g = Graphics.FromImage(bmp))
+			{
+				LayoutDrawResource wrap = Resource();
+				wrap.IsReturn = true;
+				// The swapped side of a pair wraps like the other.
+				wrap = wrap.MakeSwapColor();
+				item.Layout.UpdateResource(wrap, g);
+				NonReturnLayout plain = item.Layout.NonReturnLayout;
+				int full = plain.LineNumberWidth + plain.Width;
+				item.Layout.UpdateWidth(full / 2, g);
+				Assert.IsInstanceOf<ReturnLayout>(item.Layout.ActiveLayout);
+				int lines = item.Layout.ActiveLayout.LineCount;
+				item.Layout.UpdateWidth(full / 3, g);
+				Assert.Greater(item.Layout.ActiveLayout.LineCount, lines);
+
+				LayoutDrawResource noNumber = wrap.MakeSwapColor();
+				noNumber.LineNumber_Visible = false;
+				item.Layout.UpdateResource(noNumber, g);
+				Assert.AreEqual(0, plain.LineNumberWidth);
+
+				LayoutDrawResource off = noNumber.MakeSwapColor();
+				off.IsReturn = false;
+				item.Layout.UpdateResource(off, g);
+				Assert.AreSame(plain, item.Layout.ActiveLayout);
+			}
+		}
+
+		[Test]
 		public void PaintColoursOnlyTheDifferingLine()
 		{
 			TextItem left = Load("a\nb\nc");

@@ -141,6 +141,49 @@ namespace Belrovik.Tests
 			spaces.Ready();
 			Assert.AreEqual(new[] { "a b\tc" }, spaces.Text);
 			Assert.AreEqual(new[] { "abc" }, spaces.CompareText);
+
+			// The second rule's kept text starts inside text the first rule put in.
+			TextItem chained = new TextItem(new TextSource_String("c", "a b"), new InputFilter("x",
+				new ReplaceRegex[] { new ReplaceRegex("a", "XYZ"), new ReplaceRegex("XY", "") }), new InputFilter());
+			chained.Ready();
+			Assert.AreEqual(new[] { "Z b" }, chained.Text);
+			Assert.AreEqual(new TextPos(0, 2), chained.FromOriginalTextPos(new TextPos(0, 2)));
+
+			// A fresh list composes its first mapping onto its identity mapping.
+			IntRangeMappingList fresh = new IntRangeMappingList();
+			fresh.Add(new IntRangeMapping(0, 5, 3));
+			Assert.AreEqual(1, IntRangeMappingList.DestToSrc(fresh.MappingData, 6));
+		}
+
+		[Test]
+		public void PositionsLinesAndCaretChanges()
+		{
+			TextPosMaker maker = new TextPosMaker("ab\ncd");
+			Assert.AreEqual(new TextPos(0, 2), maker[2]);
+			Assert.AreEqual(new TextPos(1, 0), maker[3]);
+
+			// The caret moved to the other end of the same selection is a change.
+			TextItem item = new TextItem(new TextSource_String("t", "abc"));
+			item.Ready();
+			TextRangeEx range = new TextRangeEx(new TextPosEx(0, 0, 0), new TextPosEx(0, 2, 0));
+			item.CaretState = new CaretState(false, range);
+			int changes = 0;
+			item.CaretStateChanged += (o, n) => changes++;
+			item.CaretState = new CaretState(true, range);
+			Assert.AreEqual(1, changes);
+		}
+
+		[Test]
+		public void ChangedFileIsReadAgainAfterDetection()
+		{
+			string path = Write("c.txt", "old\n", Encoding.ASCII);
+			TextSource_File source = new TextSource_File(path);
+			string old = source.Text;
+			File.WriteAllText(path, "new\n");
+			File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddMinutes(1));
+			Assert.IsTrue(source.IsObsolete);
+			Assert.AreEqual("new\n", source.Text);
+			Assert.AreEqual("old\n", old);
 		}
 
 		[Test]
@@ -182,6 +225,25 @@ namespace Belrovik.Tests
 			} finally {
 				manager.Dispose();
 			}
+		}
+
+		[Test]
+		public void LoadErrorEndsTemporaryReadyAndDisposeEndsTheLoader()
+		{
+			DataManager manager = new DataManager();
+			manager.Start();
+			manager.Insert(0, new TextItem[] { FileItem(Write("a.txt", "a\n", Encoding.ASCII)), FileItem(Path.Combine(dir, "none.txt")) });
+			bool ready = true;
+			Thread wait = new Thread(() => ready = manager.TemporaryReady(0, 2));
+			wait.IsBackground = true;
+			wait.Start();
+			Assert.IsTrue(wait.Join(10000));
+			Assert.IsFalse(ready);
+
+			// The error is still pending when the manager is disposed.
+			Thread loader = (Thread)typeof(DataManager).GetField("internalThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(manager);
+			manager.Dispose();
+			Assert.IsTrue(loader.Join(10000));
 		}
 
 		[Test]

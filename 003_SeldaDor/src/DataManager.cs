@@ -466,9 +466,13 @@ namespace SeldaDor
 				if (ErrorOccured != null)
 					ErrorOccured();
 
+				// Wakes TemporaryReady, which ends its wait on the error.
+				AutoResetEvent workEvent = this.workProcessEvent;
+				if (workEvent != null)
+					workEvent.Set();
 			}
-			// The loader thread blocks here until FixError clears errorItem.
-			while (this.errorItem != -1)
+			// The loader thread blocks here until FixError clears errorItem or Dispose is called.
+			while (this.errorItem != -1 && !this.isDispose)
 				this.internalEvent.WaitOne();
 		}
 

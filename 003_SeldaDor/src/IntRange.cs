@@ -88,8 +88,16 @@ namespace SeldaDor
 
 		public void Add(IntRangeMapping mapping)
 		{
+			// A fresh list composes its first Add onto its identity mapping.
+			if (prevData == null)
+			{
+				prevData = MappingData;
+				list.Clear();
+			}
+
 			// Finds the earlier mapping whose Dest range covers mapping.Src, stepping back one
-			// when Src lies inside a range rather than at its start.
+			// when Src lies inside a range (or in the gap after it, which the loop skips) rather
+			// than at its start.
 			int index = Array.BinarySearch(prevData, new IntRangeMapping(0, mapping.Src, 0), IntRangeMapping.CompByDest.Instance);
 			if (index < 0)
 			{
@@ -101,6 +109,8 @@ namespace SeldaDor
 			{
 				if (mapping.SrcEnd <= prevData[i].Dest)
 					break;
+				if (prevData[i].DestEnd <= mapping.Src)
+					continue;
 
 				IntRangeMapping newMap;
 				// Composes the mappings: the overlap of the earlier Dest range with the new Src

@@ -71,6 +71,7 @@ namespace SeldaDor
 			RemoveInsertRemoveHandler();
 			manager.BeforeReload -= OnBeforeReload;	manager.AfterReload -= OnAfterReload;
 
+			if ( activeText != null )  activeText.CaretStateChanged -= OnActiveCaretStateChanged;
 			caretManager.CaretSyncFinished -= OnCaretSyncFinished;
 			caretManager.Dispose();
 		}

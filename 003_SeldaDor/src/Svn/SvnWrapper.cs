@@ -80,6 +80,9 @@ namespace SeldaDor.Svn
 				// exception.
 				return new SvnItem[0];	//log で 外のリビジョンをエラーにしてるかも
 			}
+			finally{
+				process.Close();
+			}
 			log.SortByNew();
 
 			SvnItem[] items;
@@ -117,7 +120,7 @@ namespace SeldaDor.Svn
 
 			// Each label appears in English and Japanese so that info output can be parsed in
 			// either client language.
-			pathNl     = new string[]{ "Path:", "パス: " };
+			pathNl     = new string[]{ "Path: ", "パス: " };
 			urlNl      = new string[]{ "URL: " };
 			revNl      = new string[]{ "Revision: ", "リビジョン: " };
 			copypathNl = new string[]{ "Copied From URL: ", "コピー元の URL: " };
@@ -181,6 +184,7 @@ namespace SeldaDor.Svn
 				}
 			}
 
+			process.Close();
 			return result;
 		}
 

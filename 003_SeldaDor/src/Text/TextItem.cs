@@ -123,7 +123,7 @@ namespace SeldaDor.Text
 			ArrayList al = new ArrayList() ;
 			al.Add( 0 ) ;
 			for( int i = 0 ; i < text.Length ; i++ ){
-				if( text[ i ] == '\n' )    al.Add( i ) ;
+				if( text[ i ] == '\n' )    al.Add( i + 1 ) ;
 			}
 			al.Add( text.Length ) ;	//	要素数 = 行数 + 1
 			posList = (int[])al.ToArray( typeof( int ) ) ;
@@ -442,7 +442,7 @@ namespace SeldaDor.Text
 					if( oldValue.Range.Range != caretState.Range.Range ){
 						CaretLeft = TextRange.Null ;
 						CaretRight = TextRange.Null ;
-					}else if( caretState.CaretIsBegin == value.CaretIsBegin ){
+					}else if( caretState.CaretIsBegin == oldValue.CaretIsBegin ){
 						return ;
 					}
 				} 
@@ -754,7 +754,7 @@ namespace SeldaDor.Text
 				if( position <= len )    return new TextPos( i, position ) ;
 				position -= len + 1 ;
 			}
-			return new TextPos( text.Length - 1, text[ text.Length - 1 ].Length ) ;
+			return new TextPos( text.Length - 1, Math.Min( position, text[ text.Length - 1 ].Length ) ) ;
 		}
 		//	ReadyかNotReadyかの判定に係わらない
 		public TextPosEx FromOriginalTextPosEx( TextPosEx pos ) {

@@ -43,13 +43,10 @@ namespace SeldaDor.Text {
 		public string Text {
 			get {
 				lock (this) {
-					// Stamped before reading, so a write that lands during or after this read
-					// makes IsObsolete true.
-					this.readTime = DateTime.UtcNow;
-
-					// Only hits after a multi-encoding read filled the candidate lists. A
-					// collected or unknown entry falls through to a fresh read.
-					if ((this.encoding != null) && (firstEncodingList != null)) {
+					// Only hits after a multi-encoding read filled the candidate lists, and while
+					// the file is not newer than that read. A collected or unknown entry falls
+					// through to a fresh read.
+					if ((this.encoding != null) && (firstEncodingList != null) && !this.IsObsolete) {
 						int i = Array.IndexOf<Encoding>(this.firstEncodingList, encoding);
 						if (i != -1) {
 							WeakReference r = firstTextList[i];
@@ -58,6 +55,10 @@ namespace SeldaDor.Text {
 								return w;
 						}
 					}
+
+					// Stamped before reading, so a write that lands during or after this read
+					// makes IsObsolete true.
+					this.readTime = DateTime.UtcNow;
 
 					using (FileStream stream = new FileStream(this.filePath, FileMode.Open, FileAccess.Read,
 					 FileShare.ReadWrite)) {
@@ -164,6 +165,7 @@ namespace SeldaDor.Text {
 					t.firstEncodingList = this.firstEncodingList;
 					t.firstTextList = this.firstTextList;
 					t.nextEncodingList = this.nextEncodingList;
+					t.readTime = this.readTime;
 				} else {
 					t.tryEncodingList = encodingList;
 				}

@@ -108,6 +108,7 @@ namespace SeldaDor.TextLayout
 			this.PaintText(args);// ここから分けることも可能?今は文字選択中文字選択中の描画に必要なので分離不可
             PaintUnderLine(args);
 			args.Graphics.Clip = origClip;
+			origClip.Dispose();
 		}
 
 
@@ -318,6 +319,9 @@ namespace SeldaDor.TextLayout
 			this.DrawString(args.Graphics, line, Resource.TextSelected_Text, rect);
 
 			args.Graphics.Clip = origClip;
+			origClip.Dispose();
+			selectClip.Dispose();
+			nonSelectClip.Dispose();
 		}
 		#endregion private void PaintText()
 		#region private float[] GetTextBlockPosList()

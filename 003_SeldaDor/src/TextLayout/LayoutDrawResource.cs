@@ -70,6 +70,7 @@ namespace SeldaDor.TextLayout
             result.LineNumber_PaddingLeft = LineNumber_PaddingLeft;
             result.LineNumber_PaddingRight = LineNumber_PaddingRight;
             result.LineNumber_Visible = LineNumber_Visible;
+            result.IsReturn = IsReturn;
 
             result.CaretWidth = CaretWidth;
 

@@ -54,12 +54,15 @@ namespace SeldaDor.TextLayout
                 // settings does not force a relayout.
                 isUpdate = (this.resource.TabSize != resource.TabSize)
                         || FontInfo.Font_to_FontInfo(this.resource.Font) != FontInfo.Font_to_FontInfo(resource.Font);
-                isUpdateReturn = (this.resource.LineNumber_Visible != resource.LineNumber_Visible)
+                isUpdateReturn = (this.resource.IsReturn != resource.IsReturn)
+                        || (this.resource.LineNumber_Visible != resource.LineNumber_Visible)
                         || (this.resource.LineNumber_PaddingLeft + this.resource.LineNumber_PaddingRight
                             != resource.LineNumber_PaddingLeft + resource.LineNumber_PaddingRight);
             }
 
-            if (isUpdate)
+            // The line number settings live in the unwrapped layout too, which the wrapped one
+            // measures from.
+            if (isUpdate || isUpdateReturn)
             {
                 this.resource = resource;
                 nonReturnLayout.SetResource(resource, g);
@@ -83,10 +86,14 @@ namespace SeldaDor.TextLayout
 
         private void UpdateReturnLayout(System.Drawing.Graphics g)
         {
-            if (resource == null || !resource.IsReturn) return;
-            // A wrapped layout whose Width already reaches the view width is dropped, which makes
-            // the unwrapped layout active again.
-            if (returnLayout != null && returnLayout.Width >= width)
+            if (resource == null || !resource.IsReturn)
+            {
+                returnLayout = null;
+                return;
+            }
+            // Where the unwrapped text already fits the view width, the wrapped layout is
+            // dropped, which makes the unwrapped layout active again.
+            if (nonReturnLayout.LineNumberWidth + nonReturnLayout.Width <= width)
             {
                 returnLayout = null;
                 return;
