@@ -91,7 +91,7 @@ namespace Belrovik.Tests
 			string[] files = new string[3];
 			for (int i = 0; i < 3; i++)
 				File.WriteAllText(files[i] = Path.Combine(home, i + ".txt"), i < 2 ? "same\nx\n" : "same\ny\n");
-			string report = Path.Combine(home, "report.txt");
+			string report = Path.Combine(home, "report.log");
 			new AppMgr();
 			MainForm form = new MainForm(files);
 			try
@@ -117,6 +117,45 @@ namespace Belrovik.Tests
 				timer.Start();
 				((MenuItem)typeof(MainForm).GetField("menuItem_File_Output", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form)).PerformClick();
 				Assert.AreEqual(string.Format("**** {0}:0\nsame\nx\n\n**** {1}:0\nsame\ny\n\n****\n\n", files[1], files[2]), File.ReadAllText(report).Replace("\r", ""));
+			}
+			finally
+			{
+				form.Close();
+				form.Dispose();
+			}
+		}
+
+		[Test]
+		public void OtherEncoding_UnknownNameIsRefusedAndNotStored()
+		{
+			new AppMgr();
+			MainForm form = new MainForm(new string[0]);
+			try
+			{
+				// The name dialog gets an unknown name and OK; the error box that follows is closed.
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+				timer.Tick += delegate
+				{
+					foreach (Form dialog in Application.OpenForms)
+						if (dialog.Modal)
+						{
+							if (dialog is SelectEncodingForm)
+							{
+								((SelectEncodingForm)dialog).textBox_Encoding.Text = "no-such-encoding";
+								dialog.AcceptButton.PerformClick();
+							}
+							else
+							{
+								timer.Stop();
+								dialog.Close();
+							}
+							return;
+						}
+				};
+				timer.Start();
+				((MenuItem)typeof(MainForm).GetField("menuItem_Config_Encoding_others", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick();
+				AppConfig config = (AppConfig)typeof(MainForm).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+				Assert.IsNull(config.DataManagerConfig.OpenEncoding);
 			}
 			finally
 			{
@@ -241,6 +280,40 @@ namespace Belrovik.Tests
 
 			Assert.IsTrue(config.ItemList[0].Invoke(menu));
 			Assert.AreEqual(1, clicked);
+		}
+
+		[Test]
+		public void AppMgr_ServerStartedByInitRunsSettingChangesBeforeReturning()
+		{
+			Directory.CreateDirectory(Path.Combine(home, ".config/Belrovik/singleton"));
+			AppMgr server = new AppMgr();
+			Thread init = new Thread(() => server.Init(new string[0]));
+			init.Start();
+			FieldInfo watcher = typeof(AppMgr).GetField("watcher", BindingFlags.NonPublic | BindingFlags.Instance);
+			Assert.IsTrue(WaitFor(() => typeof(AppMgr).GetField("mutexTreadEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server) != null));
+			try
+			{
+				server.IsExistParamFolder = false;
+				Assert.IsNull(watcher.GetValue(server));
+				server.IsExistParamFolder = true;
+				Assert.IsNotNull(watcher.GetValue(server));
+			}
+			finally
+			{
+				server.IsExistParamFolder = false;
+				server.Exit();
+				Assert.IsTrue(init.Join(10000));
+			}
+		}
+
+		[Test]
+		public void History_SaveFailureReleasesTheFileLock()
+		{
+			Directory.CreateDirectory(Path.Combine(home, ".config/Belrovik/history.xml"));
+			Assert.Catch(() => new History().Clear());
+			Thread other = new Thread(() => { try { new History().Clear(); } catch (Exception) { } });
+			other.Start();
+			Assert.IsTrue(other.Join(10000));
 		}
 
 		[Test]

@@ -246,6 +246,8 @@ namespace Belrovik
                 }
 
                 mutexThreadWork = work;
+                // Init runs MutexThreadFunc on its own thread, whose start signal no caller took.
+                returnEvent.Reset();
                 mutexTreadEvent.Set();
                 // Blocks the caller until the work item has run on the mutex thread.
                 returnEvent.WaitOne();

@@ -168,12 +168,18 @@ namespace Belrovik
                 if (history.lockCount == 0)
                 {
                     //Releaseの前に保存しないとスレッド毎にファイルへアクセスしてしまい大変な事になる。
-                    if (history.update)
+                    // The lock is released even when saving throws.
+                    try
                     {
-                        history.Save();
+                        if (history.update)
+                        {
+                            history.Save();
+                        }
                     }
-
-                    history.historyFileLock.ReleaseMutex();
+                    finally
+                    {
+                        history.historyFileLock.ReleaseMutex();
+                    }
                 }
             }
         }
@@ -249,8 +255,14 @@ namespace Belrovik
             };
 
             XmlSerializer sereal = new XmlSerializer(typeof(ArrayList), types);
-            sereal.Serialize(strm, items);
-            strm.Close();
+            try
+            {
+                sereal.Serialize(strm, items);
+            }
+            finally
+            {
+                strm.Close();
+            }
             update = false;
         }
 

@@ -119,8 +119,11 @@ namespace Belrovik.Config {
 
 				XmlSerializer xs = new XmlSerializer(typeof(AppConfig));
 
-				xs.Serialize(xw, this);
-				xw.Close();
+				try {
+					xs.Serialize(xw, this);
+				} finally {
+					xw.Close();
+				}
 			} finally {
 				// The release runs in finally, so the lock is freed even when serialization
 				// throws.
@@ -146,8 +149,12 @@ namespace Belrovik.Config {
 				XmlSerializer xs = new XmlSerializer(typeof(AppConfig));
 
 				// If the root element is not an AppConfig, the result is null.
-				AppConfig retConfig = xs.Deserialize(xr) as AppConfig;
-				xr.Close();
+				AppConfig retConfig;
+				try {
+					retConfig = xs.Deserialize(xr) as AppConfig;
+				} finally {
+					xr.Close();
+				}
 
 				return retConfig;
 			} finally {

@@ -912,6 +912,7 @@ namespace Belrovik.Forms
 			// button_Cancel
 			// 
 			this.button_Cancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.button_Cancel.CausesValidation = false;
 			this.button_Cancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.button_Cancel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.button_Cancel.Location = new System.Drawing.Point(352, 224);
@@ -1224,6 +1225,7 @@ namespace Belrovik.Forms
 				this.mainView.DrawConfig = appConfig.ViewDrawConfig;
 				this.UpdateFontName();
 			}
+			fontDialog.Dispose();
 		}
 
 		private void colorButton_Outline_Background_Click(object sender, System.EventArgs e)

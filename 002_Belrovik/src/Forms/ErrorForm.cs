@@ -75,7 +75,7 @@ namespace Belrovik.Forms
 			this.MinimizeBox = false;
 			this.Name = "ErrorForm";
 			this.Text = "エラーが発生しました";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.ErrorForm_Closing);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ErrorForm_Closing);
 			this.ResumeLayout(false);
 		}
 
@@ -107,11 +107,11 @@ namespace Belrovik.Forms
 
 		//--------------------------------------------------------------------
 
-		private void ErrorForm_Closing(object sender, CancelEventArgs e)
+		private void ErrorForm_Closing(object sender, FormClosingEventArgs e)
 		{
-
-			// Closing is cancelled so the form is hidden and reused. The next error shows this
-			// same instance.
+			// Closing by the user is cancelled so the form is hidden and reused. The next error
+			// shows this same instance. When the owner or the application closes, it closes too.
+			if( e.CloseReason != CloseReason.UserClosing ) return;
 			e.Cancel = true;
 			textBox.Text = "";
 			this.Hide();

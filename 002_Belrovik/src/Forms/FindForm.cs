@@ -159,7 +159,7 @@ namespace Belrovik.Forms
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "検索";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.FindForm_Closing);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FindForm_Closing);
 			this.ResumeLayout(false);
 		}
 
@@ -252,9 +252,11 @@ namespace Belrovik.Forms
 			this.Hide();
 		}
 
-		private void FindForm_Closing(object sender, CancelEventArgs e)
+		private void FindForm_Closing(object sender, FormClosingEventArgs e)
 		{
-			// Hidden rather than closed, so MainForm reuses this instance.
+			// Hidden rather than closed, so MainForm reuses this instance; it closes with its
+			// owner or the application.
+			if( e.CloseReason != CloseReason.UserClosing ) return;
 			e.Cancel = true;
 			this.Hide();
 		}

@@ -72,6 +72,12 @@ namespace Belrovik.Forms
 			{
 				listViewFilterSet.Items[0].Selected = true;
 			}
+			else
+			{
+				// With no filter to select, the controls are cleared as for an empty selection.
+				UpdateFilterCtrls();
+				UpdateRegexCtrls();
+			}
 			filterConfig = config;
 		}
 		/// <summary>
@@ -574,8 +580,10 @@ namespace Belrovik.Forms
 			if( dataObj == null ) return;
 			Object obj = dataObj.GetData( typeof(InputFilter) );
 			if( obj == null || !(obj is InputFilter) ) return;
-			// A pasted filter is always appended at the end, not inserted after the selection.
-			Filter_Add( (InputFilter)obj );
+			// A pasted filter is always appended at the end, not inserted after the selection. It
+			// is a copy, since the clipboard hands back the copied filter itself in this process.
+			InputFilter filter = (InputFilter)obj;
+			Filter_Add( new InputFilter( filter.Title, (ReplaceRegex[])filter.RegexList.Clone() ) );
 		}
 		private void Filter_Up()
 		{

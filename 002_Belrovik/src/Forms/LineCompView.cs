@@ -149,7 +149,7 @@ namespace Belrovik.Forms {
 
     /// <summary>ビューの表示状態の設定に合わせて行数を更新する</summary>
     /// <param name="e">イベントデータ</param>
-    protected override void OnVisibleChanged(EventArgs e) {UpdateTextCount();}
+    protected override void OnVisibleChanged(EventArgs e) {base.OnVisibleChanged(e); UpdateTextCount();}
     
     /// <summary>ビューの表示位置をスクロール状態としてあつかう必要があるので表示位置を更新する</summary>
     /// <param name="e">イベントデータ</param>

@@ -2149,6 +2149,9 @@ namespace Belrovik.Forms
 			try
 			{
 				IDataObject data = Clipboard.GetDataObject();
+				// An empty clipboard gives no data object under Mono; nothing is opened then.
+				if (data == null)
+					return;
 
 				// ファイルの場合
 				string[] files = (string[])data.GetData(DataFormats.FileDrop, true);
@@ -2181,8 +2184,9 @@ namespace Belrovik.Forms
 					viewManager.SetActiveView_ByDataIndex(index);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(this, ex.Message, "エラー");
 			}
 		}
 
@@ -2263,9 +2267,8 @@ namespace Belrovik.Forms
 					return;
 
 				int filterIndex = dialog.FilterIndex;
-				// For "All files" the format is chosen from the extension. A txt file gets the
-				// text report (1), an emf file the EMF+EMF+ dual format (3). Any other extension
-				// keeps 7, which has no case below, so nothing is written.
+				// For "All files" the format is chosen from the extension. An emf file gets the
+				// EMF+EMF+ dual format (3); a txt file or any other name gets the text report (1).
 				if (filterIndex == 7)
 				{
 					// 全てのファイルの場合は拡張子から判断する
@@ -2276,7 +2279,7 @@ namespace Belrovik.Forms
 						filterIndex = 5;
 					else if (fileName.EndsWith("png"))
 						filterIndex = 6;
-					else if (fileName.EndsWith("txt"))
+					else
 						filterIndex = 1;
 				}
 
@@ -2872,8 +2875,16 @@ namespace Belrovik.Forms
 
                 if (form.ShowDialog(this) == DialogResult.OK)
                 {
-                    // The typed name is stored without checking. UpdateEncodingCheck then throws
-                    // if it is not a known encoding.
+                    // An unknown name is refused before it is stored, so the setting stays usable.
+                    try
+                    {
+                        Encoding.GetEncoding(form.textBox_Encoding.Text);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(this, ex.Message, "エラー");
+                        return;
+                    }
                     config.DataManagerConfig.OpenEncoding = form.textBox_Encoding.Text;
                     UpdateEncodingCheck();
                 }

@@ -26,8 +26,12 @@ namespace Belrovik.Forms
         }
         protected override void Dispose(bool disposing)
         {
-            // Unhooks every handler Init added so the managers no longer hold this control alive;
-            // the ViewRangeChanged hook on the main view stays attached.
+            // Unhooks every handler Init added so the managers and the main view no longer hold
+            // this control alive.
+            if (mainView != null)
+            {
+                mainView.ViewRangeChanged -= base.Invalidate;
+            }
             if (manager != null)
             {
                 var mgr = manager.ViewManager;
@@ -86,6 +90,7 @@ namespace Belrovik.Forms
 
         protected override void OnVisibleChanged(EventArgs e)
         {
+            base.OnVisibleChanged(e);
             UpdateWidth();
         }
 
@@ -199,6 +204,8 @@ namespace Belrovik.Forms
                 txtParam.Brush_DiffRight = txtParam.Brush_DiffLeft;
                 txtParam.Brush_DiffLeft = bt;
             }
+            txtParam.Brush_Same.Dispose();
+            diffParam.Brush_Same.Dispose();
         }
 
         protected override void OnPaintBackground(PaintEventArgs e)

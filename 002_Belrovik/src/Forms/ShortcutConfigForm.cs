@@ -238,7 +238,7 @@ namespace Belrovik.Forms
 				// A lone modifier key released on its own does not end capture; the chord is
 				// registered when the non-modifier key comes up, using the modifiers still held
 				// then.
-				if (key == Keys.ControlKey || key == Keys.Alt || key == Keys.ShiftKey)
+				if (key == Keys.ControlKey || key == Keys.Menu || key == Keys.ShiftKey)
 				{
 					return base.ProcessKeyPreview (ref msg);
 				}

@@ -817,7 +817,7 @@ namespace Belrovik.Forms
 			{
 				// If the view became wider, leftPos may now lie past the last reachable page, so
 				// it is pulled back.
-				int maxLeftPos = hScrollBar.Maximum - hScrollBar.LargeChange;
+				int maxLeftPos = hScrollBar.Maximum - hScrollBar.LargeChange + 1;
 				if (leftPos > maxLeftPos)
 					SetViewPos(topLine, maxLeftPos);
 			}
