@@ -66,10 +66,6 @@ namespace SeldaDor.TextLayout
             {
                 this.resource = resource;
                 nonReturnLayout.SetResource(resource, g);
-            }
-
-            if (isUpdateReturn || isUpdate)
-            {
                 UpdateReturnLayout(g);
             }
         }
